@@ -150,6 +150,6 @@ namespace MissionLib
     /// <summary>
     /// A shared mutable static; changing its fields would change it for every user.
     /// </summary>
-    public static BoolSides FalseAll= new BoolSides(false);
+    public static BoolSides None= new BoolSides(false);
     }
   }

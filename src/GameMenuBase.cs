@@ -137,7 +137,7 @@ namespace MissionLib
       }
     }
 
-    protected void DrawBackButton(Color color, float addX)
+    protected void DrawBackButton(Color color, float addX = 0f)
     {
       float scale = BackButtonSize / (float) BackTexture.Rect.Height;
       // Right-aligned in the data area, with its bottom edge at 1.6 margins from the top.
@@ -221,7 +221,7 @@ namespace MissionLib
       lastDragPos = Vector2.Zero;
     }
 
-    protected float DrawText(string text, Rectangle rect, SpriteFont Font, float FontScale, Dictionary<int, SpriteMenuItem> sprites, Dictionary<int, TextUrl> urls)
+    protected float DrawText(string text, Rectangle rect, SpriteFont Font, float FontScale, Dictionary<int, SpriteMenuItem> sprites = null, Dictionary<int, TextUrl> urls = null)
     {
       Vector2 position = new Vector2((float) rect.X, (float) rect.Y);
       // Line height is measured from a string with both ascenders and descenders, so every line

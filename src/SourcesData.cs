@@ -10,7 +10,6 @@ using System.Xml;
 using System.Xml.Linq;
 using MissionLib.Levels;
 using MissionLib.Forms.Controls;
-using MissionLib.Levels.Controls;
 using MissionLib.Cypher;
 
 namespace MissionLib
@@ -142,7 +141,7 @@ namespace MissionLib
 		{
 			if (OnSaveState != null)
 			{
-				Sources.Sounds["menu-click"].Play(1f, 0);
+				Sources.Sounds["menu-click"].Play(1f, 0, false);
 				Sources.GameData.Saved = true;
 				// The user save goes to "state" and the automatic one to "suspend"; both use the
 				// same device password.
@@ -156,7 +155,7 @@ namespace MissionLib
 			bool result = false;
 			if (OnLoadState != null)
 			{
-				Sources.Sounds["menu-click"].Play(1f, 0);
+				Sources.Sounds["menu-click"].Play(1f, 0, false);
 				Sources.IsUserLoaded = false;
 				// Only the automatic "suspend" state is deleted after loading (deleteAfter =
 				// !userLoad), so a user save can be loaded again.

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using MissionGameLib.MissionLib.Types;
-using MissionGameLib.MissionLib.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using MissionLib.Texts;
 using MissionLib.Forms;
 using MissionLib.Forms.Controls;
 using System.IO;
-using CommonFunctions;
 using Microsoft.Xna.Framework.Input;
 using State = System.Int16;
 using MapObject = System.Int16;
-using MissionLib.GameField;
 
 namespace MissionLib.Menu
 {
