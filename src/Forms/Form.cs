@@ -36,7 +36,8 @@ namespace MissionLib.Forms
         public float TextScale { get; private set; }
 
         /// <summary>
-        /// Draw uses the column count in this range that needs the least shrinking.
+        /// Draw uses the column count in this range that needs the least shrinking, the most
+        /// columns on a tie.
         /// </summary>
         public byte ColumnsMin = 1;
         public byte ColumnsMax = 1;
@@ -289,7 +290,7 @@ namespace MissionLib.Forms
                 frame = borderSize + space;
             }
 
-            // The column count that needs the least shrinking wins; on a tie, the fewer columns.
+            // The column count that needs the least shrinking wins; on a tie, the more columns.
             List<List<Control>> rows = null;
             float scale = -1;
             float width = 0;
@@ -302,7 +303,7 @@ namespace MissionLib.Forms
                 foreach (List<Control> row in countRows)
                     countHeight += RowHeight(row, sizes);
                 float countScale = Math.Min(1, Math.Min(Fit(view.Width - 2 * frame, countWidth), Fit(view.Height - 2 * frame, countHeight)));
-                if (countScale > scale)
+                if (countScale >= scale)
                 {
                     scale = countScale;
                     rows = countRows;
