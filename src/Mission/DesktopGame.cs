@@ -9,6 +9,12 @@ namespace Mission
     /// </summary>
     public class DesktopGame : MissionGame
     {
+        public DesktopGame()
+        {
+            // A desktop window; the phone's full screen takes the display's size without the window.
+            graphics.IsFullScreen = false;
+        }
+
         protected override bool IsTrial()
         {
             return Marketplace.IsTrial;
