@@ -20,9 +20,9 @@ namespace Mission.Tests
     {
         /// <summary>
         /// Runs a test with a fresh stand-in (account demo-code / demo-pass of Alice, who has L04 90
-        /// and L05 40; Dave has L05 80) as the default proxy, the way http_proxy sets it, and with
-        /// this console input. Afterwards the proxy, the console and the local scores are as they
-        /// were and the game is on the main menu. Returns what the game printed.
+        /// and L05 40; Dave has L05 80) as the default proxy, the way http_proxy sets it, with this
+        /// console input and no local scores. Afterwards the proxy, the console and the local
+        /// scores are as they were and the game is on the main menu. Returns what the game printed.
         /// </summary>
         public string Online(string consoleInput, Action test)
         {
@@ -40,6 +40,7 @@ namespace Mission.Tests
             {
                 before = manager.LevelScores == null ? null : manager.LevelScores.Values.ToDictionary(f => f.LevelUuid, f => new LevelUserData { LevelUuid = f.LevelUuid, Score = f.Score, Stars = f.Stars });
                 completed = Manager.Sources.CountOfCompletedLevels;
+                manager.LevelScores = null;
             });
 
             IWebProxy proxy = WebRequest.DefaultWebProxy;
