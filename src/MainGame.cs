@@ -94,6 +94,7 @@ namespace MissionLib
             gameData.Property = new PlayerProperty();
             gameData.Finish = false;
             gameData.Saved = false;
+            gameData.CurrentText = null;
             scoreTable = null;
 
             // Restarting from the failed table also resets its progress to 0, ready for the next
