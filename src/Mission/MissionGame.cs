@@ -395,15 +395,17 @@ namespace Mission
             }
 
             // The wheel is reported as a vertical drag whose Y is the absolute wheel value; one
-            // DragComplete follows on the first frame the value stops changing.
+            // DragComplete follows on the first frame the value stops changing. A turn starts the
+            // drag at the old value, a frame early, so that a single notch scrolls too.
             if (mouseState.ScrollWheelValue != this.lastMoseWheelPos)
             {
+                if (mouseWheel)
+                    lastMoseWheelPos = mouseState.ScrollWheelValue;
                 mouseWheel = true;
-                lastMoseWheelPos = mouseState.ScrollWheelValue;
                 this.touchData.Touchs.Add(new OneTouch()
                 {
                     Gesture = GestType.VerticalDrag,
-                    Position = new Vector2(0, mouseState.ScrollWheelValue),
+                    Position = new Vector2(0, lastMoseWheelPos),
                     ByMouse = true,
                 });
             }
