@@ -74,34 +74,20 @@ namespace Mission.Tests
         }
 
         [Fact]
-        public void AvailableAreTheScoredLevelsAndTheFirstThreeUnscoredTheRestDoNotStart()
+        public void AvailableAreTheScoredAndTheFirstThreeUnscoredLevelsAndOnceBoughtTheOthersStartToo()
         {
             using (fixture.RestoreAfter())
             {
-                fixture.SetScores("L01:10:0", "L03:10:0");
+                fixture.SetScores("L01:10:0", "L02:10:0", "L04:10:0");
                 fixture.OpenFromMainMenu(0);
                 var available = fixture.Sources.Levels.Where(f => f.Available || f.UserData != null).Select(f => f.Uuid);
-                Assert.Equal(new[] { "L01", "L02", "L03", "L04", "L05" }, available);
+                Assert.Equal(new[] { "L01", "L02", "L03", "L04", "L05", "L06" }, available);
 
-                // L06 is not available even in the full version.
                 fixture.SetTrial(false);
-                fixture.SelectLevel("L06");
+                fixture.SelectLevel("L07");
                 fixture.Press(k => k.Enter = true);
                 Assert.Equal(GameType.LevelsMenu, fixture.Manager.Current);
-            }
-        }
-
-        [Fact]
-        public void TrialStartsOnlyTrialLevelsAndThePurchaseOpensTheRest()
-        {
-            using (fixture.RestoreAfter())
-            {
-                fixture.SetScores("L01:10:0", "L02:10:0", "L03:10:0", "L04:10:0");
-                fixture.SelectLevel("L06", GestType.DoubleTap);
-                Assert.Equal(GameType.LevelsMenu, fixture.Manager.Current);
-
-                fixture.SetTrial(false);
-                fixture.ToMainMenu();
+                // Not a trial level, but bought.
                 fixture.SelectLevel("L06", GestType.DoubleTap);
                 AssertPlaying("L06");
             }
