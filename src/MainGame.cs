@@ -94,6 +94,8 @@ namespace MissionLib
             gameData.Property = new PlayerProperty();
             gameData.Finish = false;
             gameData.Saved = false;
+            // A text still showing from the level left would hold this one.
+            gameData.CurrentText = null;
             scoreTable = null;
 
             // Restarting from the failed table also resets its progress to 0, ready for the next
