@@ -333,33 +333,45 @@ namespace Mission.Tests
         }
 
         [Fact]
-        public void TheTouchJoystickMovesAndItsMenuAndSaveButtonsWork()
+        public void TheTouchJoystickMovesAndItsBombMenuAndSaveButtonsWork()
         {
             SourcesData sources = fixture.Manager.Sources;
             Assert.True(sources.Settings.ShowTouchControls);
-            fixture.Play("level01");
+            fixture.Play("level03");
             fixture.Hold(0.5);
-            // The joystick in the bottom right corner: a finger right of its middle steers right.
+            // The joystick in the bottom right corner: a finger below its middle steers down, one
+            // right of it steers right.
             float size = Math.Min(sources.ScreenWidth, sources.ScreenHeight) / 2 * sources.Settings.JoystickScale;
-            Touch(sources.ScreenWidth - 6 - size * 0.1f, sources.ScreenHeight - 6 - size / 2);
-            fixture.Hold(0.5);
-            Assert.Equal(new Position(2, 1), Data.Player.Pos);
+            var middle = new Vector2(sources.ScreenWidth - 6 - size / 2, sources.ScreenHeight - 6 - size / 2);
+            foreach (var finger in new[] { new Vector2(0, 0.4f), new Vector2(0, 0.4f), new Vector2(0.4f, 0) })
+            {
+                Touch(middle + finger * size);
+                fixture.Hold(0.375);
+            }
+            Assert.Equal(new Position(2, 3), Data.Player.Pos);
+            Assert.Equal(3, Data.Property.Bomb);
+
+            // With bombs in stock a bomb button stands over the shift button, bottom left.
+            float button = sources.DataTextures[DataTexture.JoystickCenter].Rect.Height * size / sources.DataTextures[DataTexture.JoystickBack].Rect.Height * 1.2f;
+            Touch(new Vector2(6 + button / 2, sources.ScreenHeight - 6 - button * 1.6f));
+            Assert.Equal(2, Data.Property.Bomb);
+            Assert.Equal("player,bomb", fixture.At(2, 3));
 
             // MENU in the top right corner, SAVE in the top left one.
-            Touch(sources.ScreenWidth - 10, 10);
+            Touch(new Vector2(sources.ScreenWidth - 10, 10));
             Assert.True(Data.Forms.FormShowed);
             fixture.Hold(0.5);
             fixture.Press(k => k.Exit = true);
-            Touch(10, 10);
+            Touch(new Vector2(10, 10));
             Assert.True(sources.QuickSavePressed);
             fixture.HostStep();
             Assert.True(Data.Saved);
         }
 
-        private void Touch(float x, float y)
+        private void Touch(Vector2 point)
         {
             var touch = new TouchData();
-            touch.MultiTouchs.Add(new MultiTouch { Position = new Vector2(x, y) });
+            touch.MultiTouchs.Add(new MultiTouch { Position = point });
             fixture.Step(null, touch, 0.125);
         }
 

@@ -74,6 +74,9 @@ namespace Mission.Tests
             fixture.Walk("l r d");
             Assert.True(Data.Finish);
             Assert.Equal((int)(90 - Data.Time.TotalSeconds) + 100 - Data.Moves, new ScoreTable(Data).Score);
+            // The score table's Exit goes back to the level list.
+            fixture.Choose(0);
+            Assert.Equal(GameType.LevelsMenu, fixture.Manager.Current);
         }
 
         [Fact]
