@@ -450,7 +450,7 @@ namespace Mission.Tests
             Assert.Equal("tnt", fixture.At(13, 2));
             fixture.Walk("w6");
             Assert.DoesNotContain(Data.Sprites, f => f.Item.Id == "tnt" || f.Item.Id == "brute-g");
-            Assert.Equal("diamond", fixture.At(14, 6));
+            Assert.Equal("diamond", fixture.At(12, 6));
         }
 
         [Fact]

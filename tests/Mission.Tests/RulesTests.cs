@@ -51,13 +51,13 @@ namespace Mission.Tests
                 fixture.Walk("w");
                 crawled.Add(crawler.Pos);
                 bugged.Add(gemBug.Pos);
-                // The crawler goes round the two bricks with them on its left, the gem bug round
-                // its room (and up into the hole in its ceiling) with the walls on its right.
-                Assert.True(crawler.Pos.X >= 3 && crawler.Pos.X <= 6 && crawler.Pos.Y >= 4 && crawler.Pos.Y <= 6, crawler.Pos.ToString());
-                Assert.True(gemBug.Pos.X == 11 || gemBug.Pos.X == 15 || gemBug.Pos.Y == 4 || gemBug.Pos.Y == 6 || gemBug.Pos == new Position(13, 3), gemBug.Pos.ToString());
             }
+            // Each goes round and round its two bricks, the crawler with them on its left, the gem
+            // bug with them on its right: ten cells, never into the holes in the ceilings.
             Assert.Equal(10, crawled.Count);
-            Assert.True(bugged.Count >= 12);
+            Assert.All(crawled, p => Assert.True(p.X >= 3 && p.X <= 6 && p.Y >= 4 && p.Y <= 6));
+            Assert.Equal(10, bugged.Count);
+            Assert.All(bugged, p => Assert.True(p.X >= 12 && p.X <= 15 && p.Y >= 4 && p.Y <= 6));
         }
 
         [Fact]
