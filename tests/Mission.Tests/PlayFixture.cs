@@ -2,14 +2,13 @@ using System;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
-using Mission;
 using MissionLib;
 
 namespace Mission.Tests
 {
     /// <summary>
-    /// Helpers for the play tests: a level started as the level list starts it, keys held for a
-    /// while, and what lies in a cell.
+    /// Helpers for the play tests: a level started as the level list starts it, routes walked in
+    /// half-second turns, buttons chosen, and what lies in a cell.
     /// </summary>
     public sealed partial class GameFixture
     {
@@ -19,17 +18,17 @@ namespace Mission.Tests
         }
 
         /// <summary>
-        /// Starts a shipped level (its file, e.g. "level01") or a level given as XML text, the way
-        /// the level list does: MainGame.RestartGame with the level's path, then the switch to the
-        /// game screen. The random numbers get a fixed seed, so brutes and growth repeat.
+        /// Starts a shipped level by its file, e.g. "level01", the way the level list does:
+        /// MainGame.RestartGame with the level's path, then the switch to the game screen. The
+        /// random numbers get a fixed seed, so brutes and growth go the same way every run.
         /// </summary>
-        public void Play(string level, int seed = 1)
+        public void Play(string level)
         {
             Run(() =>
             {
-                SourcesData.Randomizer = new Random(seed);
+                SourcesData.Randomizer = new Random(1);
                 var mainGame = (GameBase)typeof(GameManager).GetField("mainGame", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Manager);
-                mainGame.RestartGame(level.StartsWith("<") ? level : Manager.Sources.GetLevelFileName(level));
+                mainGame.RestartGame(Manager.Sources.GetLevelFileName(level));
                 Manager.SwitchGameTo = GameType.MainGame;
                 Manager.SwitchGame = true;
             });
@@ -47,13 +46,13 @@ namespace Mission.Tests
         }
 
         /// <summary>
-        /// Frames of dt seconds for the given time, with this input held.
+        /// Frames of 1/8 s with no input for the given time.
         /// </summary>
-        public void Hold(double seconds, MoveKey arrow = MoveKey.None, bool shift = false, double dt = 0.125)
+        public void Hold(double seconds)
         {
-            for (double t = 0; t < seconds - 1e-9; t += dt)
+            for (double t = 0; t < seconds - 1e-9; t += 0.125)
             {
-                Step(new KeysState { Arrow = arrow, Shift = shift }, null, dt);
+                Step(null, null, 0.125);
             }
         }
 

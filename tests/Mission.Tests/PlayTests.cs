@@ -48,8 +48,8 @@ namespace Mission.Tests
             fixture.Walk("d r w");
             Assert.True(Data.Finish);
 
-            // The score: diamonds over the needed, seconds and moves under the level's 90 and 100,
-            // and a tenth more for a run without a load.
+            // The score: ten a diamond over the needed (none here), the seconds and moves left of
+            // the level's 90 and 100, and a tenth more for a run without a load.
             int bonus = (int)(90 - Data.Time.TotalSeconds) + 100 - Data.Moves;
             int best = fixture.Manager.Sources.Scores.LevelScores["L01"].Score;
             Assert.Equal(Math.Max(bonus + (int)Math.Round(bonus * 0.1), best), best);
@@ -189,29 +189,31 @@ namespace Mission.Tests
         }
 
         [Fact]
-        public void PPausesThePlayAndAnyOtherKeyGoesOn()
+        public void PPausesThePlayAndPOrAnyOtherKeyGoesOn()
         {
             fixture.Play("level01");
             fixture.Press(k => k.Pause = true);
             TimeSpan paused = Data.Time;
             fixture.Hold(2);
             Assert.Equal(paused, Data.Time);
-            fixture.Walk("d");
-            Assert.Equal(1, Data.Moves);
-            Assert.True(Data.Time > paused);
+            fixture.Press(k => k.Pause = true);
+            fixture.Hold(1);
+            Assert.True(Data.Time >= paused + TimeSpan.FromSeconds(1));
 
             fixture.Press(k => k.Pause = true);
-            fixture.Press(k => k.Pause = true);
-            fixture.Hold(0.5);
-            Assert.True(Data.Time > paused + TimeSpan.FromSeconds(0.5));
+            paused = Data.Time;
+            fixture.Hold(1);
+            Assert.Equal(paused, Data.Time);
+            // The key that ends the pause also plays.
+            fixture.Walk("d");
+            Assert.Equal(1, Data.Moves);
         }
 
         [Fact]
         public void LevelTextsShowAtTheStartOnTheirCellsAndOnTime()
         {
             fixture.Play("level02");
-            LevelText start = Data.CurrentText;
-            Assert.True(start.Pause);
+            Assert.True(Data.CurrentText.Pause);
             fixture.Hold(1);
             Assert.True(Data.Time.TotalSeconds < 0.1);
             // A key ends the pausing text; the door text shows while the player is on its cells.
@@ -278,12 +280,14 @@ namespace Mission.Tests
             fixture.Press(k => k.Arrow = MoveKey.Up);
             fixture.Press(k => k.Arrow = MoveKey.Right);
             Assert.False(settings.JoistickIsRight);
+            // Down to OK, Right to Cancel: the change is undone, back in the menu.
             fixture.Press(k => k.Arrow = MoveKey.Down);
             fixture.Press(k => k.Arrow = MoveKey.Right);
             fixture.Press(k => k.Enter = true);
             Assert.True(settings.JoistickIsRight);
             Assert.True(Data.Forms.FormShowed);
 
+            // OK keeps it and stores the settings.
             fixture.Choose(3);
             fixture.Press(k => k.Arrow = MoveKey.Up);
             fixture.Press(k => k.Arrow = MoveKey.Right);
@@ -293,6 +297,7 @@ namespace Mission.Tests
             fixture.Manager.Sources.Scores.LoadSettings(stored);
             Assert.False(stored.JoistickIsRight);
 
+            // Default, under OK, puts the defaults back; OK stores them.
             fixture.Choose(3);
             fixture.Press(k => k.Arrow = MoveKey.Down);
             fixture.Press(k => k.Enter = true);
@@ -318,18 +323,19 @@ namespace Mission.Tests
             Pinch(0.1f);
             Assert.Equal(0.4f, settings.Scale);
             // Not while a key is held.
-            var touch = new TouchData();
-            touch.Touchs.Add(new OneTouch { Gesture = GestType.Pinch, Position = new Vector2(2) });
-            fixture.Step(new KeysState { Arrow = MoveKey.Down }, touch);
+            Pinch(2, new KeysState { Arrow = MoveKey.Down });
             Assert.Equal(0.4f, settings.Scale);
             settings.Scale = scale;
         }
 
-        private void Pinch(float factor)
+        /// <summary>
+        /// The start gives a pinch as its zoom factor, the ratio of the fingers' distances.
+        /// </summary>
+        private void Pinch(float factor, KeysState keys = null)
         {
             var touch = new TouchData();
             touch.Touchs.Add(new OneTouch { Gesture = GestType.Pinch, Position = new Vector2(factor) });
-            fixture.Step(null, touch);
+            fixture.Step(keys, touch);
         }
 
         [Fact]
@@ -378,6 +384,7 @@ namespace Mission.Tests
         [Fact]
         public void TheGravitySwitchSendsTheItemsUp()
         {
+            // Touched, the switch turns the items' gravity: the diamonds leave their cups upwards.
             fixture.Play("level06");
             fixture.Walk("d r10 d r w4");
             Assert.Equal(Position.Up, Data.Level.GravityForItems);
@@ -409,7 +416,7 @@ namespace Mission.Tests
         }
 
         [Fact]
-        public void BrutesHuntFollowWallsAndKill()
+        public void BrutesHuntKeepToTheirWaysAndOnlyKillersKill()
         {
             // The hunter comes up to the player from its pen, and both die.
             fixture.Play("level09");
@@ -456,6 +463,8 @@ namespace Mission.Tests
         [Fact]
         public void ItemsTurnIntoOthersByTimeByActionAndWhenFallingThrough()
         {
+            // A boulder let down falls through a converter as a diamond; the egg hatches after 5 s;
+            // the fading bricks are gone once their animation has run.
             fixture.Play("level10");
             fixture.Walk("d r3 w8");
             Assert.Equal("diamond", fixture.At(3, 7));
@@ -481,6 +490,7 @@ namespace Mission.Tests
             {
                 countdown.Sound = sound;
             }
+            // The limit is 45 s.
             fixture.Hold(9.75);
             Assert.False(Data.Player.IsDeath);
             fixture.Hold(0.5);
