@@ -94,6 +94,7 @@ namespace MissionLib
             gameData.Property = new PlayerProperty();
             gameData.Finish = false;
             gameData.Saved = false;
+            // A text still showing from the level left would hold this one.
             gameData.CurrentText = null;
             scoreTable = null;
 
@@ -306,7 +307,7 @@ namespace MissionLib
                         scoreTable.RemoveSubmit();
                         scoreTable.Update(gameTime, keyState, touchs);
                     }
-                    else if (Sources.Scores.Submiting == SubmitState.SendingOk && !Sources.MessageDialog.Showed)
+                    else if (Sources.Scores.Submiting == SubmitState.SendingOk)
                     {
                         Sources.MessageDialog.Show("Sending success", "Your score has been submitted successfully");
                         canSubmit = false;
