@@ -307,7 +307,7 @@ namespace MissionLib
                         scoreTable.RemoveSubmit();
                         scoreTable.Update(gameTime, keyState, touchs);
                     }
-                    else if (Sources.Scores.Submiting == SubmitState.SendingOk)
+                    else if (Sources.Scores.Submiting == SubmitState.SendingOk && !Sources.MessageDialog.Showed)
                     {
                         Sources.MessageDialog.Show("Sending success", "Your score has been submitted successfully");
                         canSubmit = false;
