@@ -53,11 +53,7 @@ namespace MissionLib.Forms.Controls
 
         internal override void Draw(Form form, SpriteBatch spriteBatch, RectangleF area, float scale, float zoom, bool focused, float layerDepth)
         {
-            LastArea = area;
-            float textScale = form.TextScale * scale / zoom;
-            Vector2 text = form.Font.MeasureString(Caption) * textScale;
-            spriteBatch.DrawString(form.Font, Caption, new Vector2(area.X, area.Y + (area.Height - text.Y) / 2),
-                TextColor(focused), 0, Vector2.Zero, textScale, SpriteEffects.None, layerDepth + 0.002f);
+            Vector2 text = DrawCaption(form, spriteBatch, area, scale, zoom, focused, layerDepth);
 
             float imageScale = text.Y / ImageSize.Y;
             Vector2 center = new Vector2(area.X + area.Width - ImageSize.X * imageScale / 2, area.Y + area.Height / 2);

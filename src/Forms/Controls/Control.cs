@@ -50,6 +50,19 @@ namespace MissionLib.Forms.Controls
         internal virtual void Tap(Form form, Vector2 point) { }
 
         /// <summary>
+        /// A value control's caption, left in its area; returns the caption's drawn size.
+        /// </summary>
+        internal Vector2 DrawCaption(Form form, SpriteBatch spriteBatch, RectangleF area, float scale, float zoom, bool focused, float layerDepth)
+        {
+            LastArea = area;
+            float textScale = form.TextScale * scale / zoom;
+            Vector2 text = form.Font.MeasureString(Caption) * textScale;
+            spriteBatch.DrawString(form.Font, Caption, new Vector2(area.X, area.Y + (area.Height - text.Y) / 2),
+                TextColor(focused), 0, Vector2.Zero, textScale, SpriteEffects.None, layerDepth + 0.002f);
+            return text;
+        }
+
+        /// <summary>
         /// The caption's colour: the focused control is marked like the current level tile.
         /// </summary>
         internal static Color TextColor(bool focused)
