@@ -145,6 +145,10 @@ namespace MissionLib
 
         public override void LoadState(System.IO.StreamReader stream)
         {
+            // A load that lands here from another screen skips the switch's RestartGame, which
+            // puts the form on the copy; on this screen the form is on it already.
+            if (SettingsForm.EditedObject != editedSettings)
+                RestartGame(null);
             SettingsForm.LoadState(stream);
         }
     }

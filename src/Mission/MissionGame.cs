@@ -245,10 +245,10 @@ namespace Mission
                     }
                 }
                 /////
-                // set pad buttons state
+                // set pad buttons state; Shift is the triggers or A, so a D-pad move alone steps
                 keyState.Set(
                     move,
-                    move != MissionLib.MoveKey.None || gamePadState.Triggers.Left > 0.5f || gamePadState.Triggers.Right > 0.5f || gamePadState.Buttons.A == ButtonState.Pressed,
+                    gamePadState.Triggers.Left > 0.5f || gamePadState.Triggers.Right > 0.5f || gamePadState.Buttons.A == ButtonState.Pressed,
                     gamePadState.Buttons.B == ButtonState.Pressed || //BackButton
                     gamePadState.Buttons.RightStick == ButtonState.Pressed || //escape
                     gamePadState.Buttons.RightShoulder == ButtonState.Pressed,//escape Right Button

@@ -1,4 +1,4 @@
-// Stands in for the game's score server (score.example, scores.example, sync.example): starts it
+// Stands in for the game's score server (score.example, sync.example): starts it
 // from the command line.
 using System;
 using System.Threading;

@@ -1,4 +1,4 @@
-// Stands in for the game's score server (score.example, scores.example, sync.example): the
+// Stands in for the game's score server (score.example, sync.example): the
 // accounts it is given, the scores it keeps and the answers of score.ashx and sync.ashx.
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,7 @@
-// Stands in for the game's score server (score.example, scores.example, sync.example): it takes
+// Stands in for the game's score server (score.example, sync.example): it takes
 // requests as an HTTP proxy gets them, so http_proxy points the game here without changing the
 // addresses the game builds.
+// Nothing serves the leaderboard page (scores.example): the browser stand-in only prints its address.
 using System;
 using System.Collections.Generic;
 using System.IO;

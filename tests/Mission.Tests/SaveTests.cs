@@ -163,6 +163,31 @@ namespace Mission.Tests
         }
 
         [Fact]
+        public void AGameSavedOnTheSettingsScreenLoadsInTheNextStartAndEscKeepsTheSettings()
+        {
+            GameSettings settings = fixture.Sources.Settings;
+            GameSettings before = settings.CreateCopy();
+            using (fixture.RestoreAfter())
+            {
+                fixture.OpenFromMainMenu(1);
+                fixture.Run(() => fixture.Sources.Scores.SaveGame(true));
+                fixture.Press(k => k.Exit = true);
+                // The next start has not opened the settings screen.
+                fixture.Screen<SettingsGame>("settingsGame").SetField("gameSettings", null);
+
+                fixture.OpenFromMainMenu(2);
+                Assert.Equal(GameType.SettimgsGame, fixture.Manager.Current);
+                // Speed, five rows up, raised a step on the copy, then Esc.
+                for (int i = 0; i < 5; i++)
+                    fixture.Press(k => k.Arrow = MoveKey.Up);
+                fixture.Press(k => k.Arrow = MoveKey.Right);
+                fixture.Press(k => k.Exit = true);
+                Assert.Equal(GameType.MainMenu, fixture.Manager.Current);
+                Assert.Equal(before.ToString(), settings.ToString());
+            }
+        }
+
+        [Fact]
         public void ScoresAreKeptAcrossStarts()
         {
             using (fixture.RestoreAfter())
