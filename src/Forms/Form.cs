@@ -60,7 +60,6 @@ namespace MissionLib.Forms
         /// </summary>
         private int columns;
         private MoveKey lastArrow = MoveKey.None;
-        private float arrowHeldTime;
 
         public Form(Table border, SourcesData sources)
         {
@@ -95,7 +94,7 @@ namespace MissionLib.Forms
 
         /// <summary>
         /// Enter and Exit come as one-update presses (GameManager makes them so); arrows come as
-        /// held keys, so they act when pressed and repeat when held.
+        /// held keys, so they act once, when pressed.
         /// </summary>
         public void Update(GameTime gameTime, KeysState keyState, TouchData touchs)
         {
@@ -106,7 +105,7 @@ namespace MissionLib.Forms
                     button.Clicked = false;
             }
 
-            if (ArrowPressed(gameTime, keyState.Arrow))
+            if (ArrowPressed(keyState.Arrow))
             {
                 bool sideways = keyState.Arrow == MoveKey.Left || keyState.Arrow == MoveKey.Right;
                 int direction = keyState.Arrow == MoveKey.Left || keyState.Arrow == MoveKey.Up ? -1 : 1;
@@ -159,26 +158,11 @@ namespace MissionLib.Forms
         }
 
         /// <summary>
-        /// True in the update an arrow goes down, then every 0.05 s once it has been held for
-        /// 0.4 s, so a trackbar can be swept without a press per step.
+        /// True in the update an arrow goes down: a held arrow is one step, as in the level list.
         /// </summary>
-        private bool ArrowPressed(GameTime gameTime, MoveKey arrow)
+        private bool ArrowPressed(MoveKey arrow)
         {
-            bool pressed = false;
-            if (arrow != lastArrow)
-            {
-                arrowHeldTime = 0;
-                pressed = arrow != MoveKey.None;
-            }
-            else if (arrow != MoveKey.None)
-            {
-                arrowHeldTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
-                if (arrowHeldTime >= 0.4f)
-                {
-                    arrowHeldTime -= 0.05f;
-                    pressed = true;
-                }
-            }
+            bool pressed = arrow != lastArrow && arrow != MoveKey.None;
             lastArrow = arrow;
             return pressed;
         }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Microsoft.Xna.Framework;
 using MissionLib;
@@ -54,6 +55,10 @@ namespace Mission.Tests
             Assert.Same(exit, form.CurrentContorl);
             Press(form, MoveKey.Down);
             Assert.Same(exit, form.CurrentContorl);
+            // A held arrow is one step: from Exit to Settings, not on to Play.
+            for (int i = 0; i < 20; i++)
+                form.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.1)), new KeysState { Arrow = MoveKey.Left }, new TouchData());
+            Assert.Same(settings, form.CurrentContorl);
 
             form.CurrentContorl = settings;
             Press(form, enter: true);

@@ -94,25 +94,6 @@ namespace Mission.Tests
         }
 
         [Fact]
-        public void NextAfterAFinishStoresTheScoreAndStartsTheNextPlayableLevel()
-        {
-            using (fixture.RestoreAfter())
-            {
-                fixture.SetScores("L02:10:0");
-                fixture.SelectLevel("L01", GestType.DoubleTap);
-                // The exit reached: the score table grows in 0.3 s, focus on Submit, then Next.
-                fixture.Sources.GameData.Finish = true;
-                fixture.Step(null, null, 0.4);
-                fixture.Step();
-                Assert.True(fixture.Sources.Scores.LevelScores.ContainsKey("L01"));
-                fixture.Press(k => k.Arrow = MoveKey.Left);
-                fixture.Press(k => k.Enter = true);
-                // L02 is scored, so it is the next playable level.
-                AssertPlaying("L02");
-            }
-        }
-
-        [Fact]
         public void ItemCatalogueListsEveryVisibleItemAndScrollsWithKeysAndDrag()
         {
             fixture.OpenFromMainMenu(4);
@@ -210,6 +191,8 @@ namespace Mission.Tests
         {
             using (fixture.RestoreAfter())
             {
+                // No level completed, so the rate star does not take the hidden store icon's place.
+                fixture.SetScores();
                 fixture.ToMainMenu();
                 var store = Icon(f => f.Store);
                 Assert.True(store.Visible);

@@ -3,6 +3,8 @@ using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using MissionLib;
+using MissionLib.Levels;
+using Xunit;
 
 namespace Mission.Tests
 {
@@ -18,21 +20,24 @@ namespace Mission.Tests
         }
 
         /// <summary>
-        /// Starts a shipped level by its file, e.g. "level01", the way the level list does:
-        /// MainGame.RestartGame with the level's path, then the switch to the game screen. The
-        /// random numbers get a fixed seed, so brutes and growth go the same way every run.
+        /// Starts a shipped level by its file, e.g. "level01", the way the level list does: the
+        /// levels before it scored, so that it is available, then its tile double-tapped. In trial
+        /// a full-version level does not start. The random numbers get a fixed seed, and their
+        /// 100 ms tick a fixed start, so brutes and growth go the same way every run.
         /// </summary>
         public void Play(string level)
         {
+            LevelInfo info = Sources.Levels.Single(f => f.File == level);
+            SetScores(Sources.Levels.TakeWhile(f => f != info).Select(f => f.Uuid + ":1:0").ToArray());
+            OpenFromMainMenu(0);
             Run(() =>
             {
                 SourcesData.Randomizer = new Random(1);
-                var mainGame = (GameBase)typeof(GameManager).GetField("mainGame", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Manager);
-                mainGame.RestartGame(Manager.Sources.GetLevelFileName(level));
-                Manager.SwitchGameTo = GameType.MainGame;
-                Manager.SwitchGame = true;
+                Data.ChancePause = 100;
             });
-            Step();
+            SelectLevel(info.Uuid, GestType.DoubleTap);
+            Assert.Equal(GameType.MainGame, Manager.Current);
+            Assert.Equal(info.Uuid, Data.Level.Uuid);
         }
 
         /// <summary>

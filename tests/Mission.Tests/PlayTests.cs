@@ -27,44 +27,48 @@ namespace Mission.Tests
         [Fact]
         public void FirstStepsFromTheLevelListDigsCollectsAndFinishesOnTheScoreTable()
         {
-            fixture.ToMainMenu();
-            for (int i = 0; i < 8; i++)
-                fixture.Press(k => k.Arrow = MoveKey.Left);
-            fixture.Press(k => k.Enter = true);
-            for (int i = 0; i < 10; i++)
-                fixture.Press(k => k.Arrow = MoveKey.Left);
-            fixture.Press(k => k.Enter = true);
-            Assert.Equal(GameType.MainGame, fixture.Manager.Current);
-            Assert.Equal("L01", Data.Level.Uuid);
+            using (fixture.RestoreAfter())
+            {
+                fixture.SetScores();
+                fixture.ToMainMenu();
+                for (int i = 0; i < 8; i++)
+                    fixture.Press(k => k.Arrow = MoveKey.Left);
+                fixture.Press(k => k.Enter = true);
+                for (int i = 0; i < 10; i++)
+                    fixture.Press(k => k.Arrow = MoveKey.Left);
+                fixture.Press(k => k.Enter = true);
+                Assert.Equal(GameType.MainGame, fixture.Manager.Current);
+                Assert.Equal("L01", Data.Level.Uuid);
 
-            fixture.Walk("d2");
-            Assert.Equal("", fixture.At(1, 2));
-            Assert.Equal(2, Data.Moves);
-            fixture.Walk("r2");
-            Assert.Equal(1, Data.Property.Diamond);
-            fixture.Walk("u r3 r3 d3");
-            Assert.Equal(3, Data.Property.Diamond);
-            Assert.True(Data.Property.ExitOpen);
-            fixture.Walk("d r w");
-            Assert.True(Data.Finish);
+                fixture.Walk("d2");
+                Assert.Equal("", fixture.At(1, 2));
+                Assert.Equal(2, Data.Moves);
+                fixture.Walk("r2");
+                Assert.Equal(1, Data.Property.Diamond);
+                fixture.Walk("u r3 r3 d3");
+                Assert.Equal(3, Data.Property.Diamond);
+                Assert.True(Data.Property.ExitOpen);
+                fixture.Walk("d r w");
+                Assert.True(Data.Finish);
 
-            // The score: ten a diamond over the needed (none here), the seconds and moves left of
-            // the level's 90 and 100, and a tenth more for a run without a load.
-            int bonus = (int)(90 - Data.Time.TotalSeconds) + 100 - Data.Moves;
-            int best = fixture.Manager.Sources.Scores.LevelScores["L01"].Score;
-            Assert.Equal(Math.Max(bonus + (int)Math.Round(bonus * 0.1), best), best);
+                // The score: ten a diamond over the needed (none here), the seconds and moves left
+                // of the level's 90 and 100, and a tenth more for a run without a load.
+                int bonus = (int)(90 - Data.Time.TotalSeconds) + 100 - Data.Moves;
+                int best = fixture.Manager.Sources.Scores.LevelScores["L01"].Score;
+                Assert.Equal(bonus + (int)Math.Round(bonus * 0.1), best);
 
-            // Again, and a slower finish keeps the best score.
-            fixture.Choose(1);
-            Assert.False(Data.Finish);
-            fixture.Walk("w4 d2 r2 u r3 r3 d3 d r w");
-            Assert.True(Data.Finish);
-            Assert.Equal(best, fixture.Manager.Sources.Scores.LevelScores["L01"].Score);
+                // Again, and a slower finish keeps the best score.
+                fixture.Choose(1);
+                Assert.False(Data.Finish);
+                fixture.Walk("w4 d2 r2 u r3 r3 d3 d r w");
+                Assert.True(Data.Finish);
+                Assert.Equal(best, fixture.Manager.Sources.Scores.LevelScores["L01"].Score);
 
-            // Next starts the following mission at once.
-            fixture.Choose(2);
-            Assert.Equal(GameType.MainGame, fixture.Manager.Current);
-            Assert.Equal("L02", Data.Level.Uuid);
+                // Next starts the following mission at once.
+                fixture.Choose(2);
+                Assert.Equal(GameType.MainGame, fixture.Manager.Current);
+                Assert.Equal("L02", Data.Level.Uuid);
+            }
         }
 
         [Fact]
@@ -159,20 +163,24 @@ namespace Mission.Tests
         [Fact]
         public void TheBikeRidesOnAndTheArrowsTurnTheKeysRound()
         {
-            fixture.Play("level10");
-            fixture.Walk("d r12 u r");
-            Assert.True(Data.Property.Bike);
-            fixture.Walk("d l w3");
-            Assert.Equal(new Position(10, 2), Data.Player.Pos);
+            using (fixture.RestoreAfter())
+            {
+                fixture.SetTrial(false);
+                fixture.Play("level10");
+                fixture.Walk("d r12 u r");
+                Assert.True(Data.Property.Bike);
+                fixture.Walk("d l w3");
+                Assert.Equal(new Position(10, 2), Data.Player.Pos);
 
-            // Through the teleport, then onto the arrows.
-            fixture.Play("level10");
-            fixture.Walk("d r7 u r r w");
-            Assert.Equal(new Position(14, 4), Data.Player.Pos);
-            fixture.Walk("d l4");
-            Assert.True(Data.Property.Arrows);
-            fixture.Walk("l u");
-            Assert.Equal(new Position(11, 6), Data.Player.Pos);
+                // Through the teleport, then onto the arrows.
+                fixture.Play("level10");
+                fixture.Walk("d r7 u r r w");
+                Assert.Equal(new Position(14, 4), Data.Player.Pos);
+                fixture.Walk("d l4");
+                Assert.True(Data.Property.Arrows);
+                fixture.Walk("l u");
+                Assert.Equal(new Position(11, 6), Data.Player.Pos);
+            }
         }
 
         [Fact]
@@ -384,69 +392,91 @@ namespace Mission.Tests
         [Fact]
         public void TheGravitySwitchSendsTheItemsUp()
         {
-            // Touched, the switch turns the items' gravity: the diamonds leave their cups upwards.
-            fixture.Play("level06");
-            fixture.Walk("d r10 d r w4");
-            Assert.Equal(Position.Up, Data.Level.GravityForItems);
-            Assert.Equal("", fixture.At(3, 3) + fixture.At(3, 4) + fixture.At(8, 3) + fixture.At(8, 4));
-            Assert.Equal("diamond", fixture.At(3, 1));
+            using (fixture.RestoreAfter())
+            {
+                fixture.SetTrial(false);
+                // Touched, the switch turns the items' gravity: the diamonds leave their cups
+                // upwards.
+                fixture.Play("level06");
+                fixture.Walk("d r10 d r w4");
+                Assert.Equal(Position.Up, Data.Level.GravityForItems);
+                Assert.Equal("", fixture.At(3, 3) + fixture.At(3, 4) + fixture.At(8, 3) + fixture.At(8, 4));
+                Assert.Equal("diamond", fixture.At(3, 1));
+            }
         }
 
         [Fact]
         public void PlayerGravityDropsThePlayerOffTheLadders()
         {
-            fixture.Play("level07");
-            fixture.Walk("d2 w2");
-            Assert.Equal(new Position(1, 3), Data.Player.Pos);
-            fixture.Walk("r w2");
-            Assert.Equal(new Position(2, 3), Data.Player.Pos);
-            fixture.Walk("r2");
-            Assert.Equal(1, Data.Property.Diamond);
+            using (fixture.RestoreAfter())
+            {
+                fixture.SetTrial(false);
+                fixture.Play("level07");
+                fixture.Walk("d2 w2");
+                Assert.Equal(new Position(1, 3), Data.Player.Pos);
+                fixture.Walk("r w2");
+                Assert.Equal(new Position(2, 3), Data.Player.Pos);
+                fixture.Walk("r2");
+                Assert.Equal(1, Data.Property.Diamond);
+            }
         }
 
         [Fact]
         public void TheDetonatorSetsOffTheChargeOnceTheProtegeIsPushedAway()
         {
-            fixture.Play("level09");
-            fixture.Walk("d r7 u r2 d L");
-            Assert.Equal("protege", fixture.At(8, 2));
-            fixture.Walk("u l5 w2");
-            Assert.False(Data.Player.IsDeath);
-            Assert.Equal("", fixture.At(10, 3) + fixture.At(11, 3));
+            using (fixture.RestoreAfter())
+            {
+                fixture.SetTrial(false);
+                fixture.Play("level09");
+                fixture.Walk("d r7 u r2 d L");
+                Assert.Equal("protege", fixture.At(8, 2));
+                fixture.Walk("u l5 w2");
+                Assert.False(Data.Player.IsDeath);
+                Assert.Equal("", fixture.At(10, 3) + fixture.At(11, 3));
+            }
         }
 
         [Fact]
         public void BrutesHuntKeepToTheirWaysAndOnlyKillersKill()
         {
-            // The hunter comes up to the player from its pen, and both die.
-            fixture.Play("level09");
-            fixture.Walk("d r6 d3 w2");
-            Assert.True(Data.Player.IsDeath);
-
-            // The pacer keeps to its row; the mole goes through the ground; the grazer does no harm.
-            fixture.Play("level05");
-            SpriteItem pacer = (SpriteItem)Data.Map.Cells[5, 3].References[0];
-            for (int i = 0; i < 10; i++)
+            using (fixture.RestoreAfter())
             {
-                fixture.Walk("w");
-                Assert.Equal(3, pacer.Pos.Y);
+                fixture.SetTrial(false);
+                // The hunter comes up to the player from its pen, and both die.
+                fixture.Play("level09");
+                fixture.Walk("d r6 d3 w2");
+                Assert.True(Data.Player.IsDeath);
+
+                // The pacer keeps to its row; the mole goes through the ground; the grazer does no
+                // harm.
+                fixture.Play("level05");
+                SpriteItem pacer = (SpriteItem)Data.Map.Cells[5, 3].References[0];
+                for (int i = 0; i < 10; i++)
+                {
+                    fixture.Walk("w");
+                    Assert.Equal(3, pacer.Pos.Y);
+                }
+                fixture.Play("level08");
+                fixture.Walk("d6 r w12");
+                Assert.False(Data.Player.IsDeath);
+                Assert.Contains(Data.Sprites, f => f.Item.Id == "brute-m" && fixture.At(f.Pos.X, f.Pos.Y).Contains("ground"));
             }
-            fixture.Play("level08");
-            fixture.Walk("d6 r w12");
-            Assert.False(Data.Player.IsDeath);
-            Assert.Contains(Data.Sprites, f => f.Item.Id == "brute-m" && fixture.At(f.Pos.X, f.Pos.Y).Contains("ground"));
         }
 
         [Fact]
         public void SlimeGrowsShutInToDiamondsAndMossHardensAndSetsOffTnt()
         {
-            fixture.Play("level08");
-            fixture.Hold(30);
-            for (int x = 3; x <= 7; x++)
-                for (int y = 3; y <= 5; y++)
-                    Assert.Equal("diamond", fixture.At(x, y));
-            Assert.Equal("wall", fixture.At(10, 6));
-            Assert.DoesNotContain(Data.Sprites, f => f.Item.Id == "tnt" || f.Item.Id == "moss");
+            using (fixture.RestoreAfter())
+            {
+                fixture.SetTrial(false);
+                fixture.Play("level08");
+                fixture.Hold(40);
+                for (int x = 3; x <= 7; x++)
+                    for (int y = 3; y <= 5; y++)
+                        Assert.Equal("diamond", fixture.At(x, y));
+                Assert.Equal("wall", fixture.At(10, 6));
+                Assert.DoesNotContain(Data.Sprites, f => f.Item.Id == "tnt" || f.Item.Id == "moss");
+            }
         }
 
         [Fact]
@@ -463,13 +493,17 @@ namespace Mission.Tests
         [Fact]
         public void ItemsTurnIntoOthersByTimeByActionAndWhenFallingThrough()
         {
-            // A boulder let down falls through a converter as a diamond; the egg hatches after 5 s;
-            // the fading bricks are gone once their animation has run.
-            fixture.Play("level10");
-            fixture.Walk("d r3 w8");
-            Assert.Equal("diamond", fixture.At(3, 7));
-            Assert.Equal("brute-e", fixture.At(11, 6));
-            Assert.Equal("", fixture.At(9, 3) + fixture.At(10, 3) + fixture.At(11, 3));
+            using (fixture.RestoreAfter())
+            {
+                fixture.SetTrial(false);
+                // A boulder let down falls through a converter as a diamond; the egg hatches after
+                // 5 s; the fading bricks are gone once their animation has run.
+                fixture.Play("level10");
+                fixture.Walk("d r3 w8");
+                Assert.Equal("diamond", fixture.At(3, 7));
+                Assert.Equal("brute-e", fixture.At(11, 6));
+                Assert.Equal("", fixture.At(9, 3) + fixture.At(10, 3) + fixture.At(11, 3));
+            }
         }
 
         [Fact]

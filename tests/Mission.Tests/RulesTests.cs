@@ -97,10 +97,14 @@ namespace Mission.Tests
         [Fact]
         public void AProtegeCaughtInABlastFailsTheMission()
         {
-            fixture.Play("level09");
-            fixture.Walk("r3 r w2");
-            Assert.True(Data.Player.IsDeath);
-            Assert.DoesNotContain(Data.Sprites, f => f.Item.Id == "protege");
+            using (fixture.RestoreAfter())
+            {
+                fixture.SetTrial(false);
+                fixture.Play("level09");
+                fixture.Walk("r3 r w2");
+                Assert.True(Data.Player.IsDeath);
+                Assert.DoesNotContain(Data.Sprites, f => f.Item.Id == "protege");
+            }
         }
 
         [Fact]

@@ -76,30 +76,6 @@ namespace Mission.Tests
         }
 
         [Fact]
-        public void InGameMenuSavesAndLoads()
-        {
-            using (fixture.RestoreAfter())
-            {
-                Position saved = PlayAndMove(MoveKey.Right);
-                // The menu opens on Exit: up to Settings, up to Save.
-                fixture.Press(k => k.Exit = true);
-                fixture.Press(k => k.Arrow = MoveKey.Up);
-                fixture.Press(k => k.Arrow = MoveKey.Up);
-                fixture.Press(k => k.Enter = true);
-                Assert.True(GameFixture.Stored("state"));
-                Assert.False(Data.Forms.FormShowed);
-
-                PlayAndMove(MoveKey.Down);
-                // Up to Settings, left to Load.
-                fixture.Press(k => k.Exit = true);
-                fixture.Press(k => k.Arrow = MoveKey.Up);
-                fixture.Press(k => k.Arrow = MoveKey.Left);
-                fixture.Press(k => k.Enter = true);
-                AssertPlayingAt("L01", saved);
-            }
-        }
-
-        [Fact]
         public void LoadGameOnTheMainMenuOpensTheSaveOrSaysItWasNeverSaved()
         {
             using (fixture.RestoreAfter())

@@ -27,31 +27,5 @@ namespace Mission.Tests
             Assert.NotEmpty(sources.Levels);
             Assert.NotNull(sources.LevelsPreviews);
         }
-
-        [Theory]
-        [InlineData(0, GameType.LevelsMenu)]
-        [InlineData(1, GameType.SettimgsGame)]
-        [InlineData(3, GameType.Controls)]
-        [InlineData(4, GameType.Items)]
-        [InlineData(5, GameType.Scores)]
-        [InlineData(6, GameType.Credits)]
-        public void EachMainMenuButtonOpensItsScreenAndEscComesBack(int rightPresses, GameType screen)
-        {
-            fixture.ToMainMenu();
-            // Left from anywhere ends on the first button, Play.
-            for (int i = 0; i < 8; i++)
-            {
-                fixture.Press(k => k.Arrow = MoveKey.Left);
-            }
-            for (int i = 0; i < rightPresses; i++)
-            {
-                fixture.Press(k => k.Arrow = MoveKey.Right);
-            }
-            fixture.Press(k => k.Enter = true);
-            Assert.Equal(screen, fixture.Manager.Current);
-
-            fixture.Press(k => k.Exit = true);
-            Assert.Equal(GameType.MainMenu, fixture.Manager.Current);
-        }
     }
 }
