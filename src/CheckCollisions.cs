@@ -296,7 +296,7 @@ namespace MissionLib
 					item.Item.Properties.EffectOnBrute_Enter_Transport)
 				{
 					Position target1 = target + direction;
-					if (item.Item.Properties.Hard_Enter_Transport)
+					if (item.Item.Properties.EffectOnBrute_Enter_Transport)
 					{
 						SpriteItem sitem = ((SpriteItem)item).GetImmediateBrother();
 						if (sitem != null)

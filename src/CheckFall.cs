@@ -82,10 +82,14 @@ namespace MissionLib
 								// A killing item landing on a deadly object explodes it, but only
 								// when the player kill took effect.
 								if (item.Game.Player.Kill())
+								{
 									ref_i.Explode();
+									--i;
+								}
 
 								// May be by pacman mines
 								if (item.IsDeath) return false;
+								if (ref_i.IsDeath) continue;
 							}
 
 							// Kill Dracon

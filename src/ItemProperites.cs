@@ -50,7 +50,7 @@ namespace MissionLib
         public bool Hard_Enter_ChangeProperty_Arrows;
         public bool Hard_Enter_Shift;
         public bool Hard_Enter_Transport;
-        public bool Hard_Enter_FreeRequired;
+        public bool Hard_Enter_FreeRequired = true;
         public bool Hard_Enter_AntiGravity;
         public BoolSides Hard_Push;
         public bool Hard_Push_OnTop;

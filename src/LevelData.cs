@@ -78,7 +78,7 @@ namespace MissionLib
             }
         }
         /// <summary>
-        /// Changed only by the GravityForItems setter; it is not set by the field initializer.
+        /// Set by the constructor and then by the GravityForItems setter.
         /// </summary>
         public Position GravityForItemsInvert
         {
@@ -100,6 +100,7 @@ namespace MissionLib
         {
             // Black unless the level sets another color.
             BackgroundColor = Color.Black;
+            GravityForItemsInvert = gravityForItems.Invert();
         }
     }
 }

@@ -403,9 +403,9 @@ namespace MissionLib
             data.Count = Convert.ToByte(AttOrParentVal(eAnim, "count", data.Count.ToString()));
             data.Duration = (float)Convert.ToDouble(AttOrParentVal(eAnim, "duration", data.Duration.ToString(CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture);
             data.Reverse = AttOrParentVal(eAnim, "reverse", data.Reverse ? "1" : "0") == "1";
-            string eff = AttOrParentVal(eAnim, "effect", data.Effect.ToString()).ToUpper();
+            string eff = AttOrParentVal(eAnim, "effect", data.Effect.ToString().Replace("Flip", "")).ToUpper();
             data.Effect = eff.StartsWith("H") ? SpriteEffects.FlipHorizontally : eff.StartsWith("V") ? SpriteEffects.FlipVertically : SpriteEffects.None;
-            data.Angle = MathHelper.ToRadians((float)Convert.ToDouble(AttOrParentVal(eAnim, "angle", data.Angle.ToString(CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture));
+            data.Angle = MathHelper.ToRadians((float)Convert.ToDouble(AttOrParentVal(eAnim, "angle", MathHelper.ToDegrees(data.Angle).ToString(CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture));
             data.Scale = (float)Convert.ToDouble(AttOrParentVal(eAnim, "scale", data.Scale.ToString(CultureInfo.InvariantCulture)), CultureInfo.InvariantCulture);
 
             // The origin defaults to the centre only for new data. An "r" prefix makes the values

@@ -345,7 +345,12 @@ namespace MissionLib
                         if (sprite.Item.Properties.Murder)
                         {
                             if (sprite.Game.Player.Kill())
+                            {
+                                // It leaves the list, so the index steps back.
                                 sprite.Explode();
+                                i--;
+                                continue;
+                            }
                             if (!sprite.IsDeath)
                             {
                                 canExplode = false;

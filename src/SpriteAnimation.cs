@@ -197,7 +197,7 @@ namespace MissionLib
                 currentCropDirection = -1;
 
                 currentRotation = 1;
-                currentScale = 0;
+                currentScale = 1;
                 currentCrop = 1;
 
                 Update(0);
@@ -221,7 +221,7 @@ namespace MissionLib
             currentFrameDirection = 1;
             currentRotation = 0;
             currentRotationDirrection = 1;
-            currentScale = 1;
+            currentScale = 0;
             currentScaleDirrection = 1;
             currentCrop = 0;
             currentCropDirection = 1;
@@ -447,7 +447,7 @@ namespace MissionLib
                 if (data.Reverse)
                 {
                     currentDirection *= -1;
-                    currentValue = currentValue % 1;
+                    currentValue = Math.Abs(currentValue % 1);
                     if (currentDirection == -1)
                         currentValue = 1 - currentValue;
                 }

@@ -236,10 +236,10 @@ namespace MissionLib
             if (Move.Move) return false;
 
             Position newPos = Pos + direction;
-            if (!CanMoveTo(newPos, direction, false)) return false;
-
-            // Brutes never enter the outer ring of cells.
+            // Brutes never enter the outer ring of cells; checked first, so no enter effect
+            // happens without the move.
             if (!newPos.IsInRect(1, 1, Game.Level.Width - 2, Game.Level.Height - 2)) return false;
+            if (!CanMoveTo(newPos, direction, false)) return false;
 
             // The target cell is claimed before the move starts so other items see it as taken.
             AddReference(newPos);
@@ -262,7 +262,7 @@ namespace MissionLib
             System.Collections.Generic.List<Sprite> refs = Game.Map.Cell(target).References;
             if (refs.Count == 0)
             {
-                if (!Item.Properties.Brute_MoveOnOthers || Item.Properties.Brute_MoveOnOthers_Items.Contains("NULL")) return true;
+                return !Item.Properties.Brute_MoveOnOthers || Item.Properties.Brute_MoveOnOthers_Items.Contains("NULL");
             }
 
             for (int i = 0; i < refs.Count; i++)
@@ -308,7 +308,7 @@ namespace MissionLib
                     }
                 }
 
-                if (!reference.Moving && (reference.Item.Properties.Hard_Enter_Shift || reference.Item.Properties.Hard_Enter_Transport))
+                if (!reference.Moving && (reference.Item.Properties.EffectOnBrute_Enter_Shift || reference.Item.Properties.EffectOnBrute_Enter_Transport))
                 {
                     reference.Zindex = Zindex + (reference.Item.Properties.EffectOnBrute_Enter_OnTop ? 1 : -1) * 1e-05f;
                     Transporter = (SpriteItem)reference;

@@ -169,9 +169,9 @@ namespace MissionLib
                         {
                             if (((SpritePlayer)items[j]).Kill())
                             {
-                                // Killing the player retries the same direction, since the player
-                                // may still count as a reference in that cell.
-                                i--;
+                                // The killed player leaves the list, so the same index is checked
+                                // again.
+                                j--;
                                 continue;
                             }
                             continueGrowth = true;
@@ -183,7 +183,7 @@ namespace MissionLib
                             if (Game.Player.Kill())
                             {
                                 items[j].Explode();
-                                i--;
+                                j--;
                             }
                             else
                             {
@@ -204,7 +204,11 @@ namespace MissionLib
                         items[j].Destroy();
                     }
                     if (IsDeath) return;
-                    if (continueGrowth) continue;
+                    if (continueGrowth)
+                    {
+                        direction = direction.Rotate(true);
+                        continue;
+                    }
 
                     // The new sprite is updated once at zero time so it shows at once.
                     Game.CreateSprite(Item.Id, pos).Move.Update(0);

@@ -41,6 +41,17 @@ namespace Mission.Tests
         }
 
         /// <summary>
+        /// A level given as its XML text: level01 is started as above, then the main game restarts
+        /// on the text, which Loader.LoadLevel reads as it reads a file.
+        /// </summary>
+        public void PlayText(string level)
+        {
+            Play("level01");
+            Run(() => ((GameBase)typeof(GameManager).GetField("mainGame", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(Manager)).RestartGame(level));
+        }
+
+        /// <summary>
         /// One frame of the start's own Update, MissionGame.Update: it reads the devices (nothing is
         /// pressed under Xvfb), runs the quick save or load, then steps GameManager.
         /// </summary>

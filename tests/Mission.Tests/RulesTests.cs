@@ -117,5 +117,64 @@ namespace Mission.Tests
             fixture.Walk("r");
             Assert.Equal(new Position(2, 1), Data.Player.Pos);
         }
+
+        /// <summary>
+        /// Brutes of the level's own items, each walled in: a tunnel that carries brutes, a digger
+        /// that moves on ground only, and a border ring that would kill a brute entering it. A
+        /// teleport whose far side is ground sits by the player.
+        /// </summary>
+        private const string BruteLevel = @"<level id=""T1"" width=""9"" height=""5"" diamonds=""1"" moves=""100"" time=""90"" armor=""ring"">
+  <items>
+    <item id=""ring"" name=""Ring""><graphic texture=""items"" index=""armor""><stay/></graphic><properties>
+      <p id=""Hard_Explode"" value=""0""/><p id=""EffectOnBrute_Enter"" value=""1""/>
+      <p id=""EffectOnBrute_Enter_DestroyBrute"" value=""1""/><p id=""EffectOnBrute_Enter_DestroyBrute_Immediately"" value=""1""/></properties></item>
+    <item id=""digger"" name=""Digger""><graphic texture=""items"" index=""brute-m""><stay/></graphic><properties>
+      <p id=""Brute"" value=""1""/><p id=""Brute_MoveOnOthers"" value=""1""/><p id=""Brute_MoveOnOthers_Items"" value=""ground""/></properties></item>
+    <item id=""tunnel"" name=""Tunnel""><graphic texture=""items"" index=""teleport""><stay/></graphic><properties>
+      <p id=""EffectOnBrute_Enter"" value=""1""/><p id=""EffectOnBrute_Enter_Transport"" value=""1""/></properties></item>
+  </items>
+  <data>player,teleport,7*ground,9*wall,digger,NULL,wall,brute-h,tunnel,ground,tunnel,NULL,wall,9*wall,7*ground,teleport,ground</data>
+</level>";
+
+        [Fact]
+        public void BrutesRideTunnelsKeepToTheirGroundAndStayOffTheBorder()
+        {
+            fixture.PlayText(BruteLevel);
+            // The teleport's landing cell holds ground, so the player stays.
+            fixture.Walk("r");
+            Assert.Equal(new Position(1, 1), Data.Player.Pos);
+            Assert.Equal("ground", fixture.At(9, 5));
+
+            // The pacer goes in at one tunnel and out past the other.
+            Assert.Contains(Enumerable.Range(0, 80).Select(f => { fixture.Hold(0.125); return fixture.At(8, 3); }), f => f == "brute-h");
+            // The digger neither steps into the empty cell nor dies at the ring.
+            fixture.Hold(6);
+            Assert.Equal("digger", fixture.At(1, 3));
+            Assert.Equal("", fixture.At(2, 3));
+        }
+
+        [Fact]
+        public void ARedefinedItemKeepsItsFlipAndAngleAndAScaledActionRunsItsLength()
+        {
+            fixture.PlayText(@"<level id=""T2"" width=""3"" height=""1"" diamonds=""1"" moves=""100"" time=""90"">
+  <items>
+    <item id=""mirror"" name=""Mirror""><graphic texture=""items"" index=""wall""><stay effect=""H"" angle=""90""/></graphic></item>
+    <item id=""mirror""><graphic><stay count=""1""/>
+      <action duration=""1""><scaling from=""1"" to=""2"" duration=""1""/></action></graphic></item>
+  </items>
+  <data>player,ground,mirror</data>
+</level>");
+            TextureAnimationData stay = fixture.Manager.Sources.Items["mirror"].Graphic.Stay;
+            Assert.Equal(Microsoft.Xna.Framework.Graphics.SpriteEffects.FlipHorizontally, stay.Effect);
+            Assert.Equal(Microsoft.Xna.Framework.MathHelper.PiOver2, stay.Angle, 4);
+
+            SpriteAnimation move = Data.Sprites.Single(f => f.Item.Id == "mirror").Move;
+            fixture.Run(() => move.StartAction());
+            fixture.Hold(0.5);
+            Assert.Equal(SpriteAnimation.ActionState.InAction, move.Action);
+            fixture.Run(() => move.StartActionReverse());
+            fixture.Hold(0.5);
+            Assert.Equal(SpriteAnimation.ActionState.InActionReverse, move.Action);
+        }
     }
 }
