@@ -125,12 +125,12 @@ namespace Mission.Tests
         /// </summary>
         private const string BruteLevel = @"<level id=""T1"" width=""9"" height=""5"" diamonds=""1"" moves=""100"" time=""90"" armor=""ring"">
   <items>
-    <item id=""ring"" name=""Ring""><graphic texture=""items"" index=""armor""><stay/></graphic><properties>
+    <item id=""ring"" name=""Ring"" visible=""0""><graphic texture=""items"" index=""armor""><stay/></graphic><properties>
       <p id=""Hard_Explode"" value=""0""/><p id=""EffectOnBrute_Enter"" value=""1""/>
       <p id=""EffectOnBrute_Enter_DestroyBrute"" value=""1""/><p id=""EffectOnBrute_Enter_DestroyBrute_Immediately"" value=""1""/></properties></item>
-    <item id=""digger"" name=""Digger""><graphic texture=""items"" index=""brute-m""><stay/></graphic><properties>
+    <item id=""digger"" name=""Digger"" visible=""0""><graphic texture=""items"" index=""brute-m""><stay/></graphic><properties>
       <p id=""Brute"" value=""1""/><p id=""Brute_MoveOnOthers"" value=""1""/><p id=""Brute_MoveOnOthers_Items"" value=""ground""/></properties></item>
-    <item id=""tunnel"" name=""Tunnel""><graphic texture=""items"" index=""teleport""><stay/></graphic><properties>
+    <item id=""tunnel"" name=""Tunnel"" visible=""0""><graphic texture=""items"" index=""teleport""><stay/></graphic><properties>
       <p id=""EffectOnBrute_Enter"" value=""1""/><p id=""EffectOnBrute_Enter_Transport"" value=""1""/></properties></item>
   </items>
   <data>player,teleport,7*ground,9*wall,digger,NULL,wall,brute-h,tunnel,ground,tunnel,NULL,wall,9*wall,7*ground,teleport,ground</data>
@@ -158,7 +158,7 @@ namespace Mission.Tests
         {
             fixture.PlayText(@"<level id=""T2"" width=""3"" height=""1"" diamonds=""1"" moves=""100"" time=""90"">
   <items>
-    <item id=""mirror"" name=""Mirror""><graphic texture=""items"" index=""wall""><stay effect=""H"" angle=""90""/></graphic></item>
+    <item id=""mirror"" name=""Mirror"" visible=""0""><graphic texture=""items"" index=""wall""><stay effect=""H"" angle=""90""/></graphic></item>
     <item id=""mirror""><graphic><stay count=""1""/>
       <action duration=""1""><scaling from=""1"" to=""2"" duration=""1""/></action></graphic></item>
   </items>
