@@ -360,7 +360,7 @@ namespace MissionLib
           }
         }
         if (specialWord == GameMenuBase.SpecialWord.Url || specialWord == GameMenuBase.SpecialWord.Button)
-          urls[key].Area = new RectangleF(position.X, position.Y, size.X * scale, size.Y * scale);
+          urls[key].Area = new RectangleF(position.X, position.Y, size.X, size.Y);
         if (specialWord == GameMenuBase.SpecialWord.Sprite)
         {
           spriteMenuItem.Position = new Vector2(position.X, position.Y + 0.5f * ((float) lineHeight - size.Y));

@@ -64,7 +64,8 @@ namespace MissionLib
 			nameScale = .4f * itemSize / (1f * lineHeight);
 			descScale = .66f * nameScale;
 
-			// Create items sprites
+			// Create items sprites; a new list, since UnloadContent drops the old one
+			sprites = new List<SpriteMenuItem>();
 			foreach (ItemData data in Sources.Items.Values)
 			{
 				// Create and set item
@@ -190,7 +191,7 @@ namespace MissionLib
 						// height beyond that pushes the next item down.
 						float yDelta = DrawText(sprite.Item.Description, new Rectangle(
 							dataRect.X + itemSize + itemMargin, (int)(y + itemSize - 1.5f * lineHeight * descScale),
-							dataRect.Width - itemSize + itemMargin, (int)(1.5f * lineHeight * descScale)),
+							dataRect.Width - itemSize - itemMargin, (int)(1.5f * lineHeight * descScale)),
 							Font, descScale);
 
 						if (yDelta > 0) y += yDelta;

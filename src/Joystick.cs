@@ -288,7 +288,7 @@ namespace MissionLib
             
             if (enabled && touchs.IsMultiTouched(btnMenuPos, btnMenuSize.X, btnMenuSize.Y)) keyState.Exit = true;
            
-            if (enabled) Sources.QuickSavePressed = enabled && touchs.IsMultiTouched(btnPausePos, btnMenuSize.X, btnMenuSize.Y);
+            if (enabled) Sources.QuickSavePressed = enabled && touchs.IsMultiTouched(btnPausePos, btnPauseSize.X, btnPauseSize.Y);
            
         }
        

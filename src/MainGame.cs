@@ -595,7 +595,7 @@ namespace MissionLib
                     if (playerPos.Y * scale + viewPos.X > gameData.Level.Height * gameData.Level.CellSize * scale)
                     {
                         viewPos.X = gameData.Level.Height * gameData.Level.CellSize * scale - playerPos.Y * scale;
-                        if (playerPos.Y + viewPos.Y < 2 * screen.Y)
+                        if (playerPos.Y + viewPos.X < 2 * screen.X)
                             viewPos.X -= (gameData.Level.Height * gameData.Level.CellSize * scale - 2 * screen.X) / 2;
                     }
                     view = new RectangleF(playerPos.X - viewPos.Y / scale,
@@ -614,7 +614,7 @@ namespace MissionLib
                         if (playerPos.X * scale + viewPos.Y > gameData.Level.Width * gameData.Level.CellSize * scale)
                         {
                             viewPos.Y = gameData.Level.Width * gameData.Level.CellSize * scale - playerPos.X * scale;
-                            if (playerPos.X + viewPos.X < 2 * screen.X)
+                            if (playerPos.X + viewPos.Y < 2 * screen.Y)
                                 viewPos.Y -= (gameData.Level.Width * gameData.Level.CellSize * scale - 2 * screen.Y) / 2;
                         }
 

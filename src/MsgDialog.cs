@@ -74,7 +74,7 @@ namespace MissionLib
 
             // byla připravena velikost okna
             var size1 = font.MeasureString(caption) * captionScale;
-            var size2 = font.MeasureString(text) * textScale;
+            var size2 = font.MeasureString(this.text) * textScale;
 
             // Width is the wider of the two texts. Height is caption plus text plus half a caption
             // of spacing, and the buttons row is added below.

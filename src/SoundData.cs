@@ -54,6 +54,7 @@ namespace MissionLib
 
                 SoundInstance.Volume = volumeCheck;
                 SoundInstance.Pan = panCheck;
+                SoundInstance.Pitch = Pitch;
 
                 // An instance already playing is not restarted; only its volume and pan change.
                 if (SoundInstance.State != SoundState.Playing)

@@ -75,8 +75,7 @@ namespace MissionLib
             height *= scale;
 
             Vector2 start = new Vector2(view.X + (view.Width - width) / 2, view.Y + (view.Height - height) / 2);
-            // The width and height each add only one border thickness, not two.
-            LastTableRect = new RectangleF(start.X - borderScaleSize, start.Y - borderScaleSize, width + borderScaleSize, height + borderScaleSize);
+            LastTableRect = new RectangleF(start.X - borderScaleSize, start.Y - borderScaleSize, width + 2 * borderScaleSize, height + 2 * borderScaleSize);
 
             //Border - conners
             spriteBatch.Draw(texture.Texture, new Vector2(start.X - borderScaleSize, start.Y - borderScaleSize), conner, BackgroundColor, 0, Vector2.Zero, bScale, SpriteEffects.None, layerDepth);

@@ -90,11 +90,13 @@ namespace MissionLib.Levels
 
 		public void Update(GameTime gameTime, LevelInfo level, TouchData touchs)
 		{
-			// A null level hides the panel; every pressed flag keeps its value from the previous
-			// frame because the early return skips them.
+			// A null level hides the panel, and no button of it is pressed.
 			show = level != null;
 			if (!show)
+			{
+				StartPressed = SubmitPressed = ScorePressed = TrialPressed = false;
 				return;
+			}
 			
 			StartPressed = startShow && touchs.IsTouched(startPos, startTexture.Rect.Width * startScale, startTexture.Rect.Height * startScale) == GestType.Tap;
 			SubmitPressed = SubmitShow && touchs.IsTouched(submitPos, submitTexture.Rect.Width * submitScale, submitTexture.Rect.Height * submitScale) == GestType.Tap;
@@ -330,6 +332,8 @@ namespace MissionLib.Levels
 			{
 				scale = (Area.Width - startSize) / width;
 			}
+			else
+				scale = 1;
 		}
 
 		/// <summary>

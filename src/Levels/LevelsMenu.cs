@@ -96,8 +96,8 @@ namespace MissionLib.Levels
 			int y = 0;
 			int w = (Sources.LevelsPreviews.Width / 5);
 			// The preview atlas is a grid five columns wide; each level's cell height is the atlas
-			// height divided by the row count, rounded up.
-			int h = (int)Math.Ceiling(Sources.LevelsPreviews.Height / (LevelInfos.Count / 5f));
+			// height divided by the row count, both rounded up.
+			int h = (int)Math.Ceiling(Sources.LevelsPreviews.Height / Math.Ceiling(LevelInfos.Count / 5f));
 
 			foreach (LevelInfo level in LevelInfos)
 			{
@@ -141,7 +141,7 @@ namespace MissionLib.Levels
 			// after it is selected and launched at once.
 			if (!String.IsNullOrEmpty(parameters as string))
 			{
-				bool found = false;
+				bool found = false, next = false;
 				for (int i = 0; i < LevelInfos.Count; i++)
 				{
 					var level = LevelInfos[i];
@@ -155,12 +155,13 @@ namespace MissionLib.Levels
 						if (level.IsInTrial || !Sources.IsTrial)
 						{
 							currentIndex = i;
+							next = true;
 							break;
 						}
 					}
 				}
 				//Запускаем уровень
-				if (!Sources.IsTrial || LevelInfos[currentIndex].IsInTrial)
+				if (next && (!Sources.IsTrial || LevelInfos[currentIndex].IsInTrial))
 				{
 					ExitParams = Sources.GetLevelFileName(LevelInfos[currentIndex].File);
 					SwitchGameTo = GameType.MainGame;

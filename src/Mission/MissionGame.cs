@@ -223,12 +223,10 @@ namespace Mission
 					gamePadState.DPad.Left == ButtonState.Pressed ? MoveKey.Left :
 					MoveKey.None;
 
-                // replace DPad input if left thumbstick or right thumbstick pushed
-                if (move != MoveKey.None)
+                // left thumbstick or right thumbstick when no DPad direction is held
+                if (move == MoveKey.None)
                 {
-                    // Both sticks are summed, so opposite pushes can cancel out; this only
-                    // overrides a direction already chosen on the D-pad, and a stick alone never
-                    // sets a move.
+                    // Both sticks are summed, so opposite pushes can cancel out.
                     Vector2 thumbstick = gamePadState.ThumbSticks.Left + gamePadState.ThumbSticks.Right;
                     if (thumbstick != Vector2.Zero)
                     {
@@ -546,7 +544,7 @@ namespace Mission
         /// </summary>
         protected void game_OnSaveState(string file, string password)
         {
-            IsolatedStorageFile savegameStorage = IsolatedStorageFile.GetUserStoreForApplication();
+            using IsolatedStorageFile savegameStorage = IsolatedStorageFile.GetUserStoreForApplication();
             if (savegameStorage.FileExists(file))
             {
                 savegameStorage.DeleteFile(file);
@@ -568,7 +566,7 @@ namespace Mission
         {
             try
             {
-                IsolatedStorageFile savegameStorage = IsolatedStorageFile.GetUserStoreForApplication();
+                using IsolatedStorageFile savegameStorage = IsolatedStorageFile.GetUserStoreForApplication();
 
                 if (!savegameStorage.FileExists(file))
                 {
@@ -597,7 +595,7 @@ namespace Mission
         protected void DeleteStateFile()
         {
             string fileName = "suspend";
-            IsolatedStorageFile savegameStorage = IsolatedStorageFile.GetUserStoreForApplication();
+            using IsolatedStorageFile savegameStorage = IsolatedStorageFile.GetUserStoreForApplication();
             if (savegameStorage.FileExists(fileName))
             {
                 savegameStorage.DeleteFile(fileName);

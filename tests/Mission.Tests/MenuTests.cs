@@ -52,6 +52,13 @@ namespace Mission.Tests
                 fixture.ToMainMenu();
                 fixture.SelectLevel("L01", GestType.DoubleTap);
                 AssertPlaying("L01");
+
+                // Next after the last mission of the trial has nothing later to start.
+                fixture.Play("level05");
+                fixture.Run(() => fixture.Data.Finish = true);
+                fixture.Hold(1);
+                fixture.Choose(2);
+                Assert.Equal(GameType.LevelsMenu, fixture.Manager.Current);
             }
         }
 

@@ -187,7 +187,7 @@ namespace MissionGameLib.MissionLib.Types
 					// Shifting up by the scaled top gap puts the first inked row at the area's top
 					// edge.
 					case TextAlign.Start: addY = -measures.TopSpace * scale; break;
-					case TextAlign.End: addY = measures.BottomSpace * scale; break;
+					case TextAlign.End: addY = -measures.TopSpace * scale + area.Y - measures.RealHeight * scale; break;
 					// This centres the inked height, not the font's full line box.
 					case TextAlign.Center: addY = -measures.TopSpace * scale + (area.Y - measures.RealHeight * scale) * 0.5f; break;
 				}
