@@ -367,7 +367,7 @@ namespace MissionLib
 		{
 			if (string.IsNullOrEmpty(password))
 			{
-				SubmitErrorMessage = "Password not entered";
+				SyncErrorMessage = "Password not entered";
 				SynchronizationState = SyncState.PasswordCancelled;
 				return true;
 			}
@@ -380,7 +380,7 @@ namespace MissionLib
 			// the password was right.
 			if (!result.StartsWith("mis") || !result.EndsWith("mis"))
 			{
-				SubmitErrorMessage = "Invalid password, try it again";
+				SyncErrorMessage = "Invalid password, try it again";
 				SynchronizationState = SyncState.PasswordWrong;
 				return false;
 			}
@@ -390,7 +390,7 @@ namespace MissionLib
 			var list = DataEncoder.DecodeData(result);
 			if (list == null || list.Count == 0)
 			{
-				SubmitErrorMessage = "No data to synchronize";
+				SyncErrorMessage = "No data to synchronize";
 				SynchronizationState = SyncState.NoData;
 				return true;
 			}
@@ -398,6 +398,7 @@ namespace MissionLib
 			// Downloaded scores are merged into the local ones, not put in their place, and then
 			// saved.
 			DataEncoder.MergeData(ref LevelScores, list);
+			Sources.CountOfCompletedLevels = (short)LevelScores.Count;
 			this.SaveScore();
 
 			SynchronizationState = SyncState.PasswordOk;
@@ -640,6 +641,8 @@ namespace MissionLib
 			spriteBatch.Begin(SpriteSortMode.Immediate, blendAlpha);
 			spriteBatch.Draw(texture, texture.Bounds, Color.White);
 			spriteBatch.End();
+			spriteBatch.Dispose();
+			texture.Dispose();
 
 			device.SetRenderTarget(null);
 
