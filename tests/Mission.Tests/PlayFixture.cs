@@ -47,8 +47,7 @@ namespace Mission.Tests
         public void PlayText(string level)
         {
             Play("level01");
-            Run(() => ((GameBase)typeof(GameManager).GetField("mainGame", BindingFlags.NonPublic | BindingFlags.Instance)
-                .GetValue(Manager)).RestartGame(level));
+            Run(() => Screen<MainGame>("mainGame").RestartGame(level));
         }
 
         /// <summary>
