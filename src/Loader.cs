@@ -573,7 +573,7 @@ namespace MissionLib
             {
                 if (t.CellSize != gameData.Level.CellSize)
                 {
-                    t.ScaleForTextureToCellSize = (float)gameData.Level.CellSize / (float)t.CellSize;
+                    t.ScaleForTextureToCellSize = (float)gameData.Level.CellSize / t.CellSize;
                 }
             }
 

@@ -66,7 +66,7 @@ namespace MissionLib
         /// <summary>
         /// Fraction of the sequence already shown; for example the third of four frames gives 0.75.
         /// </summary>
-        public float FrameAnimationStatus { get { return (float)(currentFrame - currentAnimation.IndexFrom + 1) / (float)currentAnimation.Count; } }
+        public float FrameAnimationStatus { get { return (float)(currentFrame - currentAnimation.IndexFrom + 1) / currentAnimation.Count; } }
         float currentRotation = 0;
         float currentCrop = 0;
 
@@ -254,7 +254,7 @@ namespace MissionLib
             else
             {
                 if(!PauseMove)
-                    MoveDistance += (float)(MoveSpeed * time / gameData.SpeedSecondsPerCell);
+                    MoveDistance += MoveSpeed * time / gameData.SpeedSecondsPerCell;
                 if (MoveDistance > 1)
                     MoveDistance = 1;
 
@@ -440,7 +440,7 @@ namespace MissionLib
 
             // Progress rate is 1 per duration; on overflow it wraps, and reversing loops mirror it
             // so the value stays in 0..1.
-            currentValue += (float)((float)currentDirection * time / RelativeDuration(data.Duration));
+            currentValue += currentDirection * time / RelativeDuration(data.Duration);
             if (currentValue > 1 || currentValue < 0)
             {
                 animFinish = true;

@@ -92,7 +92,7 @@ namespace MissionLib
             }
             else
             {
-                delayForFail += (float)elapsedTimeSeconds;
+                delayForFail += elapsedTimeSeconds;
             }
             return false;
         }
