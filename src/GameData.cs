@@ -130,7 +130,7 @@ namespace MissionLib
             {
                 // Picks one of four quarter turns, 0 to 3 times pi/2.
                 if (result.Item.Graphic.Randoms.RandomAngle)
-                    result.Move.RandomAngle = (float)SourcesData.Randomizer.Next(4) * 1.5707964F;
+                    result.Move.RandomAngle = SourcesData.Randomizer.Next(4) * MathHelper.PiOver2;
                 // Next is exclusive of its bound, so the +1 lets the offset reach RandomIndexPlus
                 // itself, e.g. 2 gives 0, 1 or 2.
                 if (result.Item.Graphic.Randoms.RandomIndexPlus > 0)
