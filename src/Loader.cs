@@ -273,12 +273,12 @@ namespace MissionLib
                     item.Graphic.Texture = source.ItemsTextures[eGraph.Attribute("texture").Value];
                 }
 
-                string var = AttVal(eGraph, "background", "");
-                if (!string.IsNullOrEmpty(var))
+                string background = AttVal(eGraph, "background", "");
+                if (!string.IsNullOrEmpty(background))
                 {
                     // A background needs a texture whose Starts contains the name; the texture may
                     // come from this element or an earlier definition of the item.
-                    item.Graphic.Background = (short)item.Graphic.Texture.Starts[var];
+                    item.Graphic.Background = (short)item.Graphic.Texture.Starts[background];
 
                     string bgColor = AttVal(eGraph, "backgroundColor", "");
                     if (!string.IsNullOrEmpty(bgColor))
@@ -318,15 +318,15 @@ namespace MissionLib
                 }
                 else
                 {
-                    string ranD = eGraph.Attribute("random").Value;
+                    string random = eGraph.Attribute("random").Value;
                     item.Graphic.Randoms = new ItemGraphicRandoms();
-                    item.Graphic.Randoms.RandomAngle = ranD.Contains("angle");
-                    if (ranD.Contains("index+"))
+                    item.Graphic.Randoms.RandomAngle = random.Contains("angle");
+                    if (random.Contains("index+"))
                     {
                         // The number follows "index+", which is six characters long; e.g.
                         // "angle,index+3" gives 3. The rest of the string must be a number, so
                         // anything after it throws.
-                        item.Graphic.Randoms.RandomIndexPlus = Convert.ToInt16(ranD.Substring(ranD.IndexOf("index+") + 6));
+                        item.Graphic.Randoms.RandomIndexPlus = Convert.ToInt16(random.Substring(random.IndexOf("index+") + 6));
                     }
                 }
 
@@ -663,7 +663,7 @@ namespace MissionLib
                             if (x > gameData.Level.Width)
                             {
                                 x = 1;
-                                y += 1; ;
+                                y += 1;
                             }
                         }
                     }
