@@ -32,15 +32,15 @@ namespace MissionLib
 			if (target.References.Count == 0) return true;
 			// Every live occupant must agree to the move; the first refusal stops the loop, so
 			// earlier occupants may already have reacted (sounds, kills) when onlyTest is false.
-			for (int id = 0; id < target.References.Count; id++)
+			for (int i = 0; i < target.References.Count; i++)
 			{
 				// Dead sprites and the player are skipped; every other occupant is cast to
 				// SpriteItem, so only items may share a cell here.
-				if (target.References[id].IsDeath ||								// Dead objects
-					(target.References[id] is SpritePlayer))					// Player himself			
+				if (target.References[i].IsDeath ||								// Dead objects
+					(target.References[i] is SpritePlayer))					// Player himself			
 					continue;
 
-				if (!CanMoveTo(player, (SpriteItem)target.References[id], target.Pos, direction, onlyTest))
+				if (!CanMoveTo(player, (SpriteItem)target.References[i], target.Pos, direction, onlyTest))
 					return false;
 			}
 

@@ -363,21 +363,21 @@ namespace MissionLib
                 Position position = Position.FromString(stream.ReadLine());
                 // Loaded sprites are appended to Sprites, so it should not already hold the old
                 // level's items.
-                var cell = CreateSprite(id, position);
-                cell.LoadState(stream);
+                var sprite = CreateSprite(id, position);
+                sprite.LoadState(stream);
                 // Update with zero elapsed time applies the loaded state without advancing
                 // movement.
-                cell.Move.Update(0);
-                if (cell.TransporterUuid > 0)
-                    appends.Add(cell);   
+                sprite.Move.Update(0);
+                if (sprite.TransporterUuid > 0)
+                    appends.Add(sprite);   
             }
             if (appends.Count > 0)
-                foreach (var cell in appends)
+                foreach (var sprite in appends)
                 {
                     // A uuid with no matching sprite leaves Transporter unset.
-                    var transporter = Sprites.FirstOrDefault(f => f.Uuid == cell.TransporterUuid);
+                    var transporter = Sprites.FirstOrDefault(f => f.Uuid == sprite.TransporterUuid);
                     if (transporter != null)
-                        cell.Transporter = transporter;
+                        sprite.Transporter = transporter;
                 }
 
             if (this.Level.Texts != null && this.Level.Texts.Count > 0)

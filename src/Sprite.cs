@@ -411,8 +411,8 @@ namespace MissionLib
                 stream.WriteLine(ExplosiveCountdownTime);
 
             stream.WriteLine(References.Count);
-            foreach (var item in References)
-                stream.WriteLine(item.Pos);
+            foreach (var cell in References)
+                stream.WriteLine(cell.Pos);
 
             Move.SaveState(stream);
         }

@@ -114,15 +114,15 @@ namespace MissionLib
                         || Move.MoveType == MoveType.Fall)
                     && Transporter.Item.Properties.Hard_Push_Transport)
                 {
-                    SpriteItem imToParent = Transporter.GetImmediateBrother();
-                    if (imToParent != null)
+                    SpriteItem brother = Transporter.GetImmediateBrother();
+                    if (brother != null)
                     {
                         // Places the paired carrier just above or below this item; 1e-05 is small
                         // enough not to cross other layers.
-                        imToParent.Zindex = Zindex + (imToParent.Item.Properties.Hard_Push_OnTop ? 1 : -1) * 1e-05f;
+                        brother.Zindex = Zindex + (brother.Item.Properties.Hard_Push_OnTop ? 1 : -1) * 1e-05f;
                         RemoveReference(Pos);
-                        Move.StartPos = imToParent.Pos;
-                        AddReference(imToParent.Pos);
+                        Move.StartPos = brother.Pos;
+                        AddReference(brother.Pos);
                     }
                 }
 

@@ -149,14 +149,14 @@ namespace MissionLib
             Position playerPos = Game.Player.Pos - Pos;
             // Moves along the axis with the larger distance first. A zero offset on an axis picks
             // a random sign, so a hunter in line with the player can still step sideways.
-            bool prY = Math.Abs(playerPos.X) < Math.Abs(playerPos.Y);
+            bool preferY = Math.Abs(playerPos.X) < Math.Abs(playerPos.Y);
 
             Position X = new Position(Math.Sign(playerPos.X), 0);
             Position Y = new Position(0, Math.Sign(playerPos.Y));
             if (X.X == 0) X.X = SourcesData.Randomizer.NextDouble() > 0.5 ? (short)1 : (short)-1;
             if (Y.Y == 0) Y.Y = SourcesData.Randomizer.NextDouble() > 0.5 ? (short)1 : (short)-1;
 
-            if (prY)
+            if (preferY)
             {
                 if (RunTo(Y)) return;
                 RunTo(X);
