@@ -77,15 +77,15 @@ namespace MissionLib
             }
         }
         /// <summary>
-        /// Returns true once the faller has waited its delay next to this item and passes the
-        /// chance roll. It must be called each frame to keep the wait going.
+        /// Returns true once this item has waited the obstacle's delay against it and passes the
+        /// obstacle's chance roll. It must be called each frame to keep the wait going.
         /// </summary>
-        public bool CanFail(SpriteItem faller, float elapsedTimeSeconds)
+        public bool CanFail(SpriteItem obstacle, float elapsedTimeSeconds)
         {
             waitingForFail = true;
-            if (delayForFail >= GetDelay(faller.Item.Properties.Hard_Push_Enter_Himself_Delay))
+            if (delayForFail >= GetDelay(obstacle.Item.Properties.Hard_Push_Enter_Himself_Delay))
             {
-                if (Game.ChancePause <= 0 && (faller.Item.Properties.Hard_Push_Enter_Himself_Chance >= 1 || SourcesData.Randomizer.NextDouble() <= faller.Item.Properties.Hard_Push_Enter_Himself_Chance))
+                if (Game.ChancePause <= 0 && (obstacle.Item.Properties.Hard_Push_Enter_Himself_Chance >= 1 || SourcesData.Randomizer.NextDouble() <= obstacle.Item.Properties.Hard_Push_Enter_Himself_Chance))
                 {
                     return true;
                 }

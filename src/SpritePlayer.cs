@@ -462,7 +462,7 @@ namespace MissionLib
         MapCell checkCell= this.Game.Map.Cell(checkPos);
         // An anti-gravity item in the pressed direction that the player can enter holds the player
         // up.
-        if (checkCell.References.Count > 0 && Exists(checkCell.References, checkDir) && CheckCollisions.CanPlayerMoveTo(this, checkCell, checkDir, true))
+        if (checkCell.References.Count > 0 && HasAntiGravity(checkCell.References, checkDir) && CheckCollisions.CanPlayerMoveTo(this, checkCell, checkDir, true))
           fall= false;
 
         if (this.keysState.Shift)
@@ -490,7 +490,7 @@ namespace MissionLib
 		/// True if any living, resting reference is anti-gravity and can be entered from the given
 		/// direction.
 		/// </summary>
-		private bool Exists(IEnumerable<Sprite> references, Position direction)
+		private bool HasAntiGravity(IEnumerable<Sprite> references, Position direction)
 			{
 			foreach (Sprite reference in references)
 				{
