@@ -162,7 +162,7 @@ namespace MissionLib
         /// </summary>
         public float Transformation_Chance = 0;
         /// <summary>
-        /// Also defaults to -1, like Growth_Delay, while Transformation_Chance below defaults to 0.
+        /// Also defaults to -1, like Growth_Delay, while Transformation_Chance above defaults to 0.
         /// So a plain item has no transformation timing set until the definition supplies both
         /// values.
         /// </summary>
