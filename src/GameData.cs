@@ -130,7 +130,7 @@ namespace MissionLib
             {
                 // Picks one of four quarter turns, 0 to 3 times pi/2.
                 if (result.Item.Graphic.Randoms.RandomAngle)
-                    result.Move.RandomAngle = (float)SourcesData.Randomizer.Next(4) * 1.5707964F;
+                    result.Move.RandomAngle = SourcesData.Randomizer.Next(4) * MathHelper.PiOver2;
                 // Next is exclusive of its bound, so the +1 lets the offset reach RandomIndexPlus
                 // itself, e.g. 2 gives 0, 1 or 2.
                 if (result.Item.Graphic.Randoms.RandomIndexPlus > 0)
@@ -363,21 +363,21 @@ namespace MissionLib
                 Position position = Position.FromString(stream.ReadLine());
                 // Loaded sprites are appended to Sprites, so it should not already hold the old
                 // level's items.
-                var cell = CreateSprite(id, position);
-                cell.LoadState(stream);
+                var sprite = CreateSprite(id, position);
+                sprite.LoadState(stream);
                 // Update with zero elapsed time applies the loaded state without advancing
                 // movement.
-                cell.Move.Update(0);
-                if (cell.TransporterUuid > 0)
-                    appends.Add(cell);   
+                sprite.Move.Update(0);
+                if (sprite.TransporterUuid > 0)
+                    appends.Add(sprite);   
             }
             if (appends.Count > 0)
-                foreach (var cell in appends)
+                foreach (var sprite in appends)
                 {
                     // A uuid with no matching sprite leaves Transporter unset.
-                    var transporter = Sprites.FirstOrDefault(f => f.Uuid == cell.TransporterUuid);
+                    var transporter = Sprites.FirstOrDefault(f => f.Uuid == sprite.TransporterUuid);
                     if (transporter != null)
-                        cell.Transporter = transporter;
+                        sprite.Transporter = transporter;
                 }
 
             if (this.Level.Texts != null && this.Level.Texts.Count > 0)
