@@ -73,20 +73,20 @@ namespace MissionLib
       // height from screen width.
       int width = Rotation % 2 == 0 ? Sources.ScreenWidth : Sources.ScreenHeight;
       int height = Rotation % 2 == 1 ? Sources.ScreenWidth : Sources.ScreenHeight;
-      Vector2 center = new Vector2((float)width / 2f, (float)height / 2f);
+      Vector2 center = new Vector2(width / 2f, height / 2f);
       Vector3 origin = new Vector3(center, 0.0f);
-      Vector3 position = Rotation % 2 != 0 ? new Vector3((float)Sources.ScreenWidth / 2f, (float)Sources.ScreenHeight / 2f, 0.0f) : new Vector3(center, 0.0f);
+      Vector3 position = Rotation % 2 != 0 ? new Vector3(Sources.ScreenWidth / 2f, Sources.ScreenHeight / 2f, 0.0f) : new Vector3(center, 0.0f);
       // Rotates about the centre of the unrotated width×height layout, then moves that centre to
       // the real screen centre, so odd rotations swap axes. Rotation*1.570796 is a quarter turn
       // per step.
-      Matrix matrix = Matrix.CreateTranslation(-origin) * Matrix.CreateRotationZ((float)Rotation * 1.570796f) * Matrix.CreateTranslation(position);
+      Matrix matrix = Matrix.CreateTranslation(-origin) * Matrix.CreateRotationZ(Rotation * 1.570796f) * Matrix.CreateTranslation(position);
       Rectangle viewRect = new Rectangle(0, 0, width, height);
       // Margin averages two proportions scaled to a 1280×800 layout. At 1280×800: (100 + 80) / 2 =
       // 90; at 640×400 it gives 45.
-      short margin = (short)(((double)(100 * width) / 1280.0 + (double)(80 * height) / 800.0) / 2.0);
+      short margin = (short)((100 * width / 1280.0 + 80 * height / 800.0) / 2.0);
       // Data area leaves half a margin on each side, two margins on top for the header and one at
       // the bottom. At margin 90 on 1280×800: (45, 180, 1190, 530).
-      Rectangle dataRect = new Rectangle((int)margin / 2, 2 * (int)margin, width - (int)margin, height - 3 * (int)margin);
+      Rectangle dataRect = new Rectangle(margin / 2, 2 * margin, width - margin, height - 3 * margin);
       if (Rotation % 2 == 0)
       {
         viewRect0 = viewRect;
@@ -120,32 +120,32 @@ namespace MissionLib
     {
       Vector2 textSize = GuiFont.MeasureString(text);
       // Scales the font so half its measured line height equals about 0.714 of the margin.
-      float scale = (float) ((double) DataMargin * 0.714285731315613 / ((double) textSize.Y / 2.0));
+      float scale = (float) (DataMargin * 0.714285731315613 / (textSize.Y / 2.0));
       Vector2 scaledSize = GuiFont.MeasureString(text) * scale;
       // Shrinks the header to fit the data width, keeping room for the back button plus a 6 px gap
       // when asked.
-      if ((double) scaledSize.X > (double) DataRect.Width - ((double) (spaceForBackButton ? BackButtonSize + 6f : 0.0f)))
+      if (scaledSize.X > DataRect.Width - (double) (spaceForBackButton ? BackButtonSize + 6f : 0.0f))
         scale *= (DataRect.Width - (spaceForBackButton ? BackButtonSize + 6f : 0.0f)) / scaledSize.X;
-      Sources.SpriteBatch.DrawString(GuiFont, text, new Vector2((float) DataRect.X + addX, (float) (2.0 * (double) DataMargin * 0.428571432828903) - (float) ((double) scale * (double) textSize.Y / 4.0)), Color.White, 0.0f, Vector2.Zero, scale, SpriteEffects.None, 0.5f);
+      Sources.SpriteBatch.DrawString(GuiFont, text, new Vector2(DataRect.X + addX, (float) (2.0 * DataMargin * 0.428571432828903) - (float) ((double) scale * textSize.Y / 4.0)), Color.White, 0.0f, Vector2.Zero, scale, SpriteEffects.None, 0.5f);
     }
 
     private float BackButtonSize
     {
       get
       {
-        return 0.8f * (float) DataMargin;
+        return 0.8f * DataMargin;
       }
     }
 
     protected void DrawBackButton(Color color, float addX = 0f)
     {
-      float scale = BackButtonSize / (float) BackTexture.Rect.Height;
+      float scale = BackButtonSize / BackTexture.Rect.Height;
       // Right-aligned in the data area, with its bottom edge at 1.6 margins from the top.
-      Vector2 position = new Vector2((float) DataRect.X + (float) DataRect.Width - (float) BackTexture.Rect.Width * scale + addX, 1.6f * (float) DataMargin - (float) BackTexture.Rect.Height * scale);
-      Sources.SpriteBatch.Draw(BackTexture.Texture, position, new Rectangle?(BackTexture.Rect), color, 0.0f, Vector2.Zero, scale, SpriteEffects.None, 0.5f);
+      Vector2 position = new Vector2(DataRect.X + DataRect.Width - BackTexture.Rect.Width * scale + addX, 1.6f * DataMargin - BackTexture.Rect.Height * scale);
+      Sources.SpriteBatch.Draw(BackTexture.Texture, position, BackTexture.Rect, color, 0.0f, Vector2.Zero, scale, SpriteEffects.None, 0.5f);
       // Stored in screen layout units so input handling can hit-test the button that was last
       // drawn.
-      BackButtonArea = new RectangleF(position.X, position.Y, (float) BackTexture.Rect.Width * scale, (float) BackTexture.Rect.Height * scale);
+      BackButtonArea = new RectangleF(position.X, position.Y, BackTexture.Rect.Width * scale, BackTexture.Rect.Height * scale);
     }
 
     public override void RestartGame(object parameters)
@@ -203,19 +203,19 @@ namespace MissionLib
           }
         }
       }
-      if ((double) flickSpeed != 0.0)
+      if (flickSpeed != 0.0)
       {
-        delta = (float) (-(double) flickSpeed * gameTime.ElapsedGameTime.TotalSeconds);
+        delta = (float) (-flickSpeed * gameTime.ElapsedGameTime.TotalSeconds);
         flickSpeed *= 0.99f;
       }
       else
         flickSpeed = 0.0f;
-      if ((double) delta == 0.0)
+      if (delta == 0.0)
         return;
       float previousOffset = offset;
       offset = Math.Max(Math.Min(offset + delta, max), min);
       // A flick that hits min or max stops at once instead of pushing against the limit.
-      if ((double) flickSpeed == 0.0 || (double) previousOffset != (double) offset)
+      if (flickSpeed == 0.0 || previousOffset != offset)
         return;
       flickSpeed = 0.0f;
       lastDragPos = Vector2.Zero;
@@ -223,15 +223,15 @@ namespace MissionLib
 
     protected float DrawText(string text, Rectangle rect, SpriteFont Font, float FontScale, Dictionary<int, SpriteMenuItem> sprites = null, Dictionary<int, TextUrl> urls = null)
     {
-      Vector2 position = new Vector2((float) rect.X, (float) rect.Y);
+      Vector2 position = new Vector2(rect.X, rect.Y);
       // Line height is measured from a string with both ascenders and descenders, so every line
       // gets the same height.
-      short lineHeight = (short) ((double) Font.MeasureString("XyjQ").Y * (double) FontScale);
+      short lineHeight = (short) ((double) Font.MeasureString("XyjQ").Y * FontScale);
       string word = string.Empty;
       Vector2 size = Vector2.Zero;
       GameMenuBase.SpecialWord specialWord = GameMenuBase.SpecialWord.Word;
-      SpriteMenuItem spriteMenuItem = (SpriteMenuItem) null;
-      ControlTexture controlTexture = (ControlTexture) null;
+      SpriteMenuItem spriteMenuItem = null;
+      ControlTexture controlTexture = null;
       int key = 0;
       float extraLineSpace = 0.0f;
       Color backgroundColor = Sources.TableButton.BackgroundColor;
@@ -258,11 +258,11 @@ namespace MissionLib
           // "{%" opens a block for the full version only, and "{%!" a block for the trial only.
           // When the block applies, only its markers are removed; otherwise the whole block up to
           // "%}" is dropped. This expects "%}" to be present.
-          if (splitIndex == 0 && (int) ch == 123)
+          if (splitIndex == 0 && ch == '{')
           {
-            if ((int) text[splitIndex + 1] == 37)
+            if (text[splitIndex + 1] == '%')
             {
-              bool negated = (int) text[splitIndex + 2] == 33;
+              bool negated = text[splitIndex + 2] == '!';
               int endIndex = text.IndexOf("%}", splitIndex);
               if ((!negated && Sources.IsTrial) || (negated && !Sources.IsTrial))
               {
@@ -277,7 +277,7 @@ namespace MissionLib
             ch = text[splitIndex];
           }
           // A trailing space stays on the word so its width includes the gap before the next word.
-          word = text.Substring(0, splitIndex + ((int) ch == 32 ? 1 : 0));
+          word = text.Substring(0, splitIndex + (ch == ' ' ? 1 : 0));
           text = text.Substring(splitIndex + 1);
         }
         specialWord = GameMenuBase.SpecialWord.Word;
@@ -286,7 +286,7 @@ namespace MissionLib
         // Inside braces: "#Name|rDeg" is a texture with an optional rotation in degrees, "!" is
         // bold with "_" standing for space, "!!" is a header, a non-negative number is a key into
         // sprites and a negative number a key into urls.
-        if ((int) ch == 125)
+        if (ch == '}')
         {
           if (word.StartsWith("#"))
           {
@@ -299,13 +299,13 @@ namespace MissionLib
               for (int index = 1; index < strArray.Length; ++index)
               {
                 if (strArray[index].StartsWith("r"))
-                  rotation = MathHelper.ToRadians((float) Convert.ToDouble(strArray[index].Substring(1), (IFormatProvider) CultureInfo.InvariantCulture));
+                  rotation = MathHelper.ToRadians((float) Convert.ToDouble(strArray[index].Substring(1), CultureInfo.InvariantCulture));
               }
             }
             controlTexture = Sources.DataTextures[(DataTexture) Enum.Parse(typeof (DataTexture), word, true)];
             // Icons and sprites are sized to 75% of the line height.
-            scale = 0.75f * (float) lineHeight / (float) controlTexture.Rect.Height;
-            size = new Vector2((float) controlTexture.Rect.Width * scale, (float) controlTexture.Rect.Height * scale);
+            scale = 0.75f * lineHeight / controlTexture.Rect.Height;
+            size = new Vector2(controlTexture.Rect.Width * scale, controlTexture.Rect.Height * scale);
           }
           else if (word.StartsWith("!"))
           {
@@ -317,7 +317,7 @@ namespace MissionLib
               word = word.Substring(1);
               scale = 1.25f;
               // A header adds a quarter line of extra space below its line.
-              extraLineSpace = (float) lineHeight * 0.25f;
+              extraLineSpace = lineHeight * 0.25f;
             }
           }
           else
@@ -327,8 +327,8 @@ namespace MissionLib
             {
               specialWord = GameMenuBase.SpecialWord.Sprite;
               spriteMenuItem = sprites[key];
-              spriteMenuItem.Scale = 0.75f * (float) lineHeight / spriteMenuItem.Item.Graphic.Texture.CellSize;
-              size = new Vector2((float) spriteMenuItem.Item.Graphic.Texture.CellSize * spriteMenuItem.Scale);
+              spriteMenuItem.Scale = 0.75f * lineHeight / spriteMenuItem.Item.Graphic.Texture.CellSize;
+              size = new Vector2(spriteMenuItem.Item.Graphic.Texture.CellSize * spriteMenuItem.Scale);
             }
             else
             {
@@ -340,44 +340,44 @@ namespace MissionLib
         if (specialWord == GameMenuBase.SpecialWord.Word || specialWord == GameMenuBase.SpecialWord.Url || (specialWord == GameMenuBase.SpecialWord.Button || specialWord == GameMenuBase.SpecialWord.Header) || specialWord == GameMenuBase.SpecialWord.Bold)
           size = Font.MeasureString(word) * FontScale * scale;
         if (specialWord == GameMenuBase.SpecialWord.Button)
-          size += new Vector2(2f * (float) Sources.TableButton.Texture.Rect.Height * 0.66f, 0.0f);
+          size += new Vector2(2f * Sources.TableButton.Texture.Rect.Height * 0.66f, 0.0f);
         // Wraps when the item overflows, except a short text token starting with "." or "," that
         // stays on the line with the word before it.
-        if ((double) position.X + (double) size.X - (double) rect.X > (double) rect.Width && (specialWord != GameMenuBase.SpecialWord.Word && specialWord != GameMenuBase.SpecialWord.Url && specialWord != GameMenuBase.SpecialWord.Header && specialWord != GameMenuBase.SpecialWord.Bold || word.Length > 2 || !word.StartsWith(".") && !word.StartsWith(",")))
+        if ((double) position.X + size.X - rect.X > rect.Width && (specialWord != GameMenuBase.SpecialWord.Word && specialWord != GameMenuBase.SpecialWord.Url && specialWord != GameMenuBase.SpecialWord.Header && specialWord != GameMenuBase.SpecialWord.Bold || word.Length > 2 || !word.StartsWith(".") && !word.StartsWith(",")))
         {
-          if (specialWord != GameMenuBase.SpecialWord.Header && (double) position.X > (double) rect.X)
+          if (specialWord != GameMenuBase.SpecialWord.Header && position.X > rect.X)
           {
-            position.X = (float) rect.X;
-            position.Y = (float) ((double) position.Y + (double) lineHeight + (double) extraLineSpace);
+            position.X = rect.X;
+            position.Y = (float) ((double) position.Y + lineHeight + extraLineSpace);
             extraLineSpace = 0.0f;
           }
           // Anything still wider than the rectangle on a fresh line is scaled down to fit the
           // width.
-          if ((double) position.X + (double) size.X - (double) rect.X > (double) rect.Width)
+          if ((double) position.X + size.X - rect.X > rect.Width)
           {
-            scale = scale * (float) rect.Width / size.X;
-            size *= (float) rect.Width / size.X;
+            scale = scale * rect.Width / size.X;
+            size *= rect.Width / size.X;
           }
         }
         if (specialWord == GameMenuBase.SpecialWord.Url || specialWord == GameMenuBase.SpecialWord.Button)
           urls[key].Area = new RectangleF(position.X, position.Y, size.X, size.Y);
         if (specialWord == GameMenuBase.SpecialWord.Sprite)
         {
-          spriteMenuItem.Position = new Vector2(position.X, position.Y + 0.5f * ((float) lineHeight - size.Y));
+          spriteMenuItem.Position = new Vector2(position.X, position.Y + 0.5f * (lineHeight - size.Y));
           spriteMenuItem.Zindex = 0.5f;
           spriteMenuItem.Draw(Sources.SpriteBatch);
         }
         else if (specialWord == GameMenuBase.SpecialWord.Image)
-          Sources.SpriteBatch.Draw(controlTexture.Texture, new Vector2(position.X + scale * (float) controlTexture.Rect.Width / 2f, position.Y + 0.5f * (float) lineHeight), new Rectangle?(controlTexture.Rect), Color.White, rotation, new Vector2((float) controlTexture.Rect.Width / 2f, (float) controlTexture.Rect.Height / 2f), scale, SpriteEffects.None, 0.5f);
+          Sources.SpriteBatch.Draw(controlTexture.Texture, new Vector2(position.X + scale * controlTexture.Rect.Width / 2f, position.Y + 0.5f * lineHeight), controlTexture.Rect, Color.White, rotation, new Vector2(controlTexture.Rect.Width / 2f, controlTexture.Rect.Height / 2f), scale, SpriteEffects.None, 0.5f);
         else if (specialWord == GameMenuBase.SpecialWord.Button)
-          Sources.TableButton.DrawStringToRect(word, Sources.SpriteBatch, Font, new RectangleF(position.X, position.Y - (float) Sources.TableButton.Texture.Rect.Height * 0.66f + (float) lineHeight * 0.25f * 0.66f, size.X, size.Y), Sources.TableButton.BackgroundColor, 0.5f);
+          Sources.TableButton.DrawStringToRect(word, Sources.SpriteBatch, Font, new RectangleF(position.X, position.Y - Sources.TableButton.Texture.Rect.Height * 0.66f + lineHeight * 0.25f * 0.66f, size.X, size.Y), Sources.TableButton.BackgroundColor, 0.5f);
         else
           Sources.SpriteBatch.DrawString(Font, word, position, specialWord == GameMenuBase.SpecialWord.Url ? Color.Aqua : (specialWord == GameMenuBase.SpecialWord.Word ? Color.Silver : Color.White), 0.0f, Vector2.Zero, FontScale * scale, SpriteEffects.None, 0.5f);
         position.X += size.X;
-        if ((int) ch == 10)
+        if (ch == '\n')
         {
-          position.X = (float) rect.X;
-          position.Y = (float) ((double) position.Y + (double) lineHeight + (double) extraLineSpace);
+          position.X = rect.X;
+          position.Y = (float) ((double) position.Y + lineHeight + extraLineSpace);
           extraLineSpace = 0.0f;
         }
       }
@@ -385,7 +385,7 @@ namespace MissionLib
       Sources.TableButton.DefaultLayerDepth = defaultLayerDepth;
       // Returns how far the content runs past the rectangle's bottom. This is positive when it
       // overflows and can be used as a scroll limit.
-      return (float) ((double) position.Y + (double) lineHeight - ((double) rect.Y + (double) rect.Height));
+      return (float) ((double) position.Y + lineHeight - (rect.Y + rect.Height));
     }
 
     private Vector2 lastDragPos = Vector2.Zero;

@@ -64,7 +64,7 @@ namespace Mission
             // The longer back-buffer side is used so the scale does not depend on orientation;
             // e.g. 1280 gives 0.75*1280/800 = 1.2, clamped to 0.4..2.
             int width = Math.Max(graphics.PreferredBackBufferWidth, graphics.PreferredBackBufferHeight);
-            GameSettings.DefaultScale = (float)MathHelper.Clamp(0.75f * width / 800, 0.4f, 2f);
+            GameSettings.DefaultScale = MathHelper.Clamp(0.75f * width / 800, 0.4f, 2f);
 
             Content.RootDirectory = "Content";
 
