@@ -229,7 +229,7 @@ namespace MissionLib
       short lineHeight = (short) ((double) Font.MeasureString("XyjQ").Y * FontScale);
       string word = string.Empty;
       Vector2 size = Vector2.Zero;
-      GameMenuBase.SpecialWord specialWord = GameMenuBase.SpecialWord.Word;
+      SpecialWord specialWord = SpecialWord.Word;
       SpriteMenuItem spriteMenuItem = null;
       ControlTexture controlTexture = null;
       int key = 0;
@@ -280,7 +280,7 @@ namespace MissionLib
           word = text.Substring(0, splitIndex + (ch == ' ' ? 1 : 0));
           text = text.Substring(splitIndex + 1);
         }
-        specialWord = GameMenuBase.SpecialWord.Word;
+        specialWord = SpecialWord.Word;
         float scale = 1f;
         float rotation = 0.0f;
         // Inside braces: "#Name|rDeg" is a texture with an optional rotation in degrees, "!" is
@@ -290,7 +290,7 @@ namespace MissionLib
         {
           if (word.StartsWith("#"))
           {
-            specialWord = GameMenuBase.SpecialWord.Image;
+            specialWord = SpecialWord.Image;
             word = word.Substring(1);
             if (word.Contains("|"))
             {
@@ -309,11 +309,11 @@ namespace MissionLib
           }
           else if (word.StartsWith("!"))
           {
-            specialWord = GameMenuBase.SpecialWord.Bold;
+            specialWord = SpecialWord.Bold;
             word = word.Substring(1).Replace("_", " ");
             if (word.StartsWith("!"))
             {
-              specialWord = GameMenuBase.SpecialWord.Header;
+              specialWord = SpecialWord.Header;
               word = word.Substring(1);
               scale = 1.25f;
               // A header adds a quarter line of extra space below its line.
@@ -325,27 +325,27 @@ namespace MissionLib
             key = Convert.ToInt32(word);
             if (key >= 0)
             {
-              specialWord = GameMenuBase.SpecialWord.Sprite;
+              specialWord = SpecialWord.Sprite;
               spriteMenuItem = sprites[key];
               spriteMenuItem.Scale = 0.75f * lineHeight / spriteMenuItem.Item.Graphic.Texture.CellSize;
               size = new Vector2(spriteMenuItem.Item.Graphic.Texture.CellSize * spriteMenuItem.Scale);
             }
             else
             {
-              specialWord = urls[key].IsButton ? GameMenuBase.SpecialWord.Button : GameMenuBase.SpecialWord.Url;
+              specialWord = urls[key].IsButton ? SpecialWord.Button : SpecialWord.Url;
               word = urls[key].Text;
             }
           }
         }
-        if (specialWord == GameMenuBase.SpecialWord.Word || specialWord == GameMenuBase.SpecialWord.Url || (specialWord == GameMenuBase.SpecialWord.Button || specialWord == GameMenuBase.SpecialWord.Header) || specialWord == GameMenuBase.SpecialWord.Bold)
+        if (specialWord == SpecialWord.Word || specialWord == SpecialWord.Url || (specialWord == SpecialWord.Button || specialWord == SpecialWord.Header) || specialWord == SpecialWord.Bold)
           size = Font.MeasureString(word) * FontScale * scale;
-        if (specialWord == GameMenuBase.SpecialWord.Button)
-          size += new Vector2(2f * Sources.TableButton.Texture.Rect.Height * 0.66f, 0.0f);
+        if (specialWord == SpecialWord.Button)
+          size += new Vector2(2f * Sources.TableButton.Texture.Rect.Height * ButtonBorderScale, 0.0f);
         // Wraps when the item overflows, except a short text token starting with "." or "," that
         // stays on the line with the word before it.
-        if ((double) position.X + size.X - rect.X > rect.Width && (specialWord != GameMenuBase.SpecialWord.Word && specialWord != GameMenuBase.SpecialWord.Url && specialWord != GameMenuBase.SpecialWord.Header && specialWord != GameMenuBase.SpecialWord.Bold || word.Length > 2 || !word.StartsWith(".") && !word.StartsWith(",")))
+        if ((double) position.X + size.X - rect.X > rect.Width && (specialWord != SpecialWord.Word && specialWord != SpecialWord.Url && specialWord != SpecialWord.Header && specialWord != SpecialWord.Bold || word.Length > 2 || !word.StartsWith(".") && !word.StartsWith(",")))
         {
-          if (specialWord != GameMenuBase.SpecialWord.Header && position.X > rect.X)
+          if (specialWord != SpecialWord.Header && position.X > rect.X)
           {
             position.X = rect.X;
             position.Y = (float) ((double) position.Y + lineHeight + extraLineSpace);
@@ -359,20 +359,20 @@ namespace MissionLib
             size *= rect.Width / size.X;
           }
         }
-        if (specialWord == GameMenuBase.SpecialWord.Url || specialWord == GameMenuBase.SpecialWord.Button)
+        if (specialWord == SpecialWord.Url || specialWord == SpecialWord.Button)
           urls[key].Area = new RectangleF(position.X, position.Y, size.X, size.Y);
-        if (specialWord == GameMenuBase.SpecialWord.Sprite)
+        if (specialWord == SpecialWord.Sprite)
         {
           spriteMenuItem.Position = new Vector2(position.X, position.Y + 0.5f * (lineHeight - size.Y));
           spriteMenuItem.Zindex = 0.5f;
           spriteMenuItem.Draw(Sources.SpriteBatch);
         }
-        else if (specialWord == GameMenuBase.SpecialWord.Image)
+        else if (specialWord == SpecialWord.Image)
           Sources.SpriteBatch.Draw(controlTexture.Texture, new Vector2(position.X + scale * controlTexture.Rect.Width / 2f, position.Y + 0.5f * lineHeight), controlTexture.Rect, Color.White, rotation, new Vector2(controlTexture.Rect.Width / 2f, controlTexture.Rect.Height / 2f), scale, SpriteEffects.None, 0.5f);
-        else if (specialWord == GameMenuBase.SpecialWord.Button)
-          Sources.TableButton.DrawStringToRect(word, Sources.SpriteBatch, Font, new RectangleF(position.X, position.Y - Sources.TableButton.Texture.Rect.Height * 0.66f + lineHeight * 0.25f * 0.66f, size.X, size.Y), Sources.TableButton.BackgroundColor, 0.5f);
+        else if (specialWord == SpecialWord.Button)
+          Sources.TableButton.DrawStringToRect(word, Sources.SpriteBatch, Font, new RectangleF(position.X, position.Y - Sources.TableButton.Texture.Rect.Height * ButtonBorderScale + lineHeight * 0.25f * ButtonBorderScale, size.X, size.Y), Sources.TableButton.BackgroundColor, 0.5f);
         else
-          Sources.SpriteBatch.DrawString(Font, word, position, specialWord == GameMenuBase.SpecialWord.Url ? Color.Aqua : (specialWord == GameMenuBase.SpecialWord.Word ? Color.Silver : Color.White), 0.0f, Vector2.Zero, FontScale * scale, SpriteEffects.None, 0.5f);
+          Sources.SpriteBatch.DrawString(Font, word, position, specialWord == SpecialWord.Url ? Color.Aqua : (specialWord == SpecialWord.Word ? Color.Silver : Color.White), 0.0f, Vector2.Zero, FontScale * scale, SpriteEffects.None, 0.5f);
         position.X += size.X;
         if (ch == '\n')
         {
