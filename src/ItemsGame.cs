@@ -147,9 +147,9 @@ namespace MissionLib
 		{
 			// Turns the scroll offset into a translation along the axis that is vertical for the
 			// current rotation.
-			int num = GameBase.Rotation % 4;
+			int quarterTurns = GameBase.Rotation % 4;
 			Matrix t = TransformationMatrix *
-				Matrix.CreateTranslation(num == 3 ? -offsetY : num == 1 ? offsetY : 0, num == 2 ? offsetY : num == 0 ? -offsetY : 0, 0);
+				Matrix.CreateTranslation(quarterTurns == 3 ? -offsetY : quarterTurns == 1 ? offsetY : 0, quarterTurns == 2 ? offsetY : quarterTurns == 0 ? -offsetY : 0, 0);
 
 			// FrontToBack sorting puts names, drawn at depth 1, above the sprites.
 			Sources.SpriteBatch.Begin(SpriteSortMode.FrontToBack, BlendState.AlphaBlend, null, null, null, null, t);

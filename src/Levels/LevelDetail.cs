@@ -291,7 +291,7 @@ namespace MissionLib.Levels
 			}
 			// Remembers whether a preview was laid out, so its width is removed only if it was
 			// actually placed.
-			bool onScore = previewShow;
+			bool previewPlaced = previewShow;
 			//Отключаем номер уровня
 			if (width - (numberSize.X + padding) < Area.Width - startSize)
 				numberShow = false;
@@ -316,7 +316,7 @@ namespace MissionLib.Levels
 				width -= numberOffset;
 			}
 
-			if (!previewShow & onScore)
+			if (!previewShow & previewPlaced)
 			{
 				float previewOffset = preview.Rect.Width * previewScale + padding;
 				namePos.X -= previewOffset;

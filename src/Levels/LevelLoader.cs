@@ -14,7 +14,7 @@ namespace MissionLib.Levels
 	{
 		public static void LoadLevels(SourcesData source, string folder, string xmlFile)
 		{
-			short num = 0;
+			short levelNumber = 0;
 			using (XmlReader xmlReader = source.LoadXmlReader(folder, xmlFile))
 			{
 				while (xmlReader.Read())
@@ -26,7 +26,7 @@ namespace MissionLib.Levels
 
 						// Numbers start at 1 in file order. Loading again appends to Levels and
 						// numbers restart at 1, so duplicates could appear.
-						level.Number = ++num;
+						level.Number = ++levelNumber;
 						level.Uuid = xmlReader.GetAttribute("id");
 						level.IsTraining = xmlReader.GetAttribute("training") == "1";
 						level.IsInTrial = xmlReader.GetAttribute("trial") == "1";
