@@ -71,7 +71,7 @@ namespace MissionLib
 				// Create and set item
 				SpriteMenuItem sprite = new SpriteMenuItem(Sources.GameData, data, Position.Zero);
 				// Scales each item's texture cell to the 64 px icon size.
-				sprite.Scale = (float)itemSize / (float)sprite.Item.Graphic.Texture.CellSize;
+				sprite.Scale = (float)itemSize / sprite.Item.Graphic.Texture.CellSize;
 				// Items without a standing frame loop their action animation so that the catalogue
 				// is not blank.
 				if (sprite.Item.Graphic.Stay == null)
