@@ -153,7 +153,6 @@ namespace MissionLib
 
             float centerSize = TextureCenter.Rect.Height * scale;
 
-            Vector2 bp = new Vector2(backPos.X, backPos.Y);
             float percent = size*0.3f;
             // The touch area extends 30% of the size beyond each side. With size 540 that is 162
             // px, giving an 864 px square.
@@ -170,7 +169,7 @@ namespace MissionLib
             Vector2 mid = new Vector2(0.5f*size);
 
             // aktuální pozice prostředku
-            if (enabled && newPos != Vector2.Zero && Vector2.Distance(mid, newPos - bp) <= 0.5f * size + percent)
+            if (enabled && newPos != Vector2.Zero && Vector2.Distance(mid, newPos - backPos) <= 0.5f * size + percent)
             {
                 centerPos = newPos;
             }
@@ -182,12 +181,12 @@ namespace MissionLib
             // Vzdálenost pozice prstu od středu ovladače je větší než 30% velikosti ovladače
              
               // výpočet vektoru pohybu
-            if (Vector2.Distance(centerPos- bp, mid) >= 0.3f * centerSize)
+            if (Vector2.Distance(centerPos- backPos, mid) >= 0.3f * centerSize)
             {
                 centerColor = GameColors.TouchJoystickCenterActive;
                 // move points from the finger toward the centre, so a positive X means the finger
                 // is left of centre.
-                Vector2 move = mid - (centerPos- bp);
+                Vector2 move = mid - (centerPos- backPos);
 
                 if (enabled)
                 {
