@@ -328,21 +328,21 @@ namespace MissionLib
 
 
             // MENU
-            float btnScale = 1;
+            float borderScale = 1;
             Vector2 pb = btnMenuPos*matrixScale + pos;
             RectangleF btnRect = new RectangleF( pb.X, pb.Y, btnMenuSize.X * matrixScale, btnMenuSize.Y * matrixScale);
 
             // The border shrinks when the button is shorter than twice the border height minus 2.
-            if (btnRect.Height < 2 * (MenuBtnBack.Texture.Rect.Height - 2)) btnScale = btnRect.Height / (2 * (MenuBtnBack.Texture.Rect.Height - 2));
+            if (btnRect.Height < 2 * (MenuBtnBack.Texture.Rect.Height - 2)) borderScale = btnRect.Height / (2 * (MenuBtnBack.Texture.Rect.Height - 2));
 
-            MenuBtnBack.DrawStringToRect(menuText, Sources.SpriteBatch, Font, btnRect, Color.Gray, btnScale, new Vector2(0.5f));
+            MenuBtnBack.DrawStringToRect(menuText, Sources.SpriteBatch, Font, btnRect, Color.Gray, borderScale, new Vector2(0.5f));
 
 
             // PAUSE
             Vector2 pp = btnPausePos * matrixScale + pos;
             RectangleF savedRect = new RectangleF(pp.X, pp.Y, btnPauseSize.X * matrixScale, btnPauseSize.Y * matrixScale);
             // The same border scale as MENU is used, so both buttons match.
-            MenuBtnBack.DrawStringToRect(pauseText, Sources.SpriteBatch, Font, savedRect, Color.Gray, btnScale, new Vector2(0.5f));
+            MenuBtnBack.DrawStringToRect(pauseText, Sources.SpriteBatch, Font, savedRect, Color.Gray, borderScale, new Vector2(0.5f));
 
             // text po stisku klávesy quicksave
             if (savedTextShowTime > 0)
