@@ -73,13 +73,13 @@ namespace MissionLib
             this.text = text ?? ""; 
 
             // byla připravena velikost okna
-            var size1 = font.MeasureString(caption) * captionScale;
-            var size2 = font.MeasureString(this.text) * textScale;
+            var captionSize = font.MeasureString(caption) * captionScale;
+            var textSize = font.MeasureString(this.text) * textScale;
 
             // Width is the wider of the two texts. Height is caption plus text plus half a caption
             // of spacing, and the buttons row is added below.
-            size = new Vector2(MathHelper.Max(size1.X, size2.X), size1.Y + size2.Y+ 0.5f * size1.Y);
-            captionHeight = size1.Y;
+            size = new Vector2(MathHelper.Max(captionSize.X, textSize.X), captionSize.Y + textSize.Y+ 0.5f * captionSize.Y);
+            captionHeight = captionSize.Y;
 
             frmButtons.CurrentContorl = btnOk;
             // Estimated button row height: scaled caption text plus twice the scaled border
