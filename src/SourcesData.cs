@@ -593,7 +593,7 @@ namespace MissionLib
 		static BlendState blendColor;
 
 		/// <summary>
-		/// Decodes the texture in 2048-byte blocks, then redraws it in two passes onto a render
+		/// Decodes the texture, then redraws it in two passes onto a render
 		/// target. The first pass writes only RGB, multiplied by source alpha; the second copies
 		/// only alpha. The result is a premultiplied-alpha texture, and that render target is what
 		/// the caller gets back.
