@@ -41,15 +41,15 @@ namespace MissionLib
 
         private Vector2 btnMenuPos;     // pozice tlačítka MENU
         private Vector2 btnMenuSize;    // velikost tlačítka   MENU
-        private Vector2 btnPausePos;     // pozice tlačítka PAUSE
-        private Vector2 btnPauseSize;    // velikost tlačítka  PAUSE
+        private Vector2 btnSavePos;     // pozice tlačítka SAVE
+        private Vector2 btnSaveSize;    // velikost tlačítka  SAVE
         private Vector2 savedTextPos;   // pozice textu "savegame"
         private Vector2 savedTextSize;  // velikost textu "savegame"
         private float savedTextScale;   // měřítko textu "savegame"
 
         private short margin = 6;      // okraje
         private string menuText = "MENU";  // text tlačítka MENU
-        private string pauseText = "SAVE";  // text tlačítka SAVE
+        private string saveText = "SAVE";  // text tlačítka SAVE
 
         private string savedText = "mission saved"; // text uložení pozice
 
@@ -257,9 +257,9 @@ namespace MissionLib
             // MENU sits in the top corner on the joystick's side, and SAVE in the opposite corner.
             btnMenuPos.X = Sources.Settings.JoistickIsRight ? Sources.ScreenWidth - btnMenuSize.X - margin / 2 : margin / 2;
 
-            btnPauseSize = Font.MeasureString(pauseText) * btnMenuScale;
-            btnPausePos.Y = margin;
-            btnPausePos.X = Sources.Settings.JoistickIsRight ? margin / 2 : Sources.ScreenWidth - btnPauseSize.X - margin / 2;
+            btnSaveSize = Font.MeasureString(saveText) * btnMenuScale;
+            btnSavePos.Y = margin;
+            btnSavePos.X = Sources.Settings.JoistickIsRight ? margin / 2 : Sources.ScreenWidth - btnSaveSize.X - margin / 2;
            
             // příznak zobrazení potvrzení uložení pozice
             if (Sources.Scores.ShowSaveGameText) 
@@ -287,7 +287,7 @@ namespace MissionLib
             
             if (enabled && touchs.IsMultiTouched(btnMenuPos, btnMenuSize.X, btnMenuSize.Y)) keyState.Exit = true;
            
-            if (enabled) Sources.QuickSavePressed = enabled && touchs.IsMultiTouched(btnPausePos, btnPauseSize.X, btnPauseSize.Y);
+            if (enabled) Sources.QuickSavePressed = enabled && touchs.IsMultiTouched(btnSavePos, btnSaveSize.X, btnSaveSize.Y);
            
         }
        
@@ -338,11 +338,11 @@ namespace MissionLib
             MenuBtnBack.DrawStringToRect(menuText, Sources.SpriteBatch, Font, btnRect, Color.Gray, borderScale, new Vector2(0.5f));
 
 
-            // PAUSE
-            Vector2 pp = btnPausePos * matrixScale + pos;
-            RectangleF savedRect = new RectangleF(pp.X, pp.Y, btnPauseSize.X * matrixScale, btnPauseSize.Y * matrixScale);
+            // SAVE
+            Vector2 pp = btnSavePos * matrixScale + pos;
+            RectangleF savedRect = new RectangleF(pp.X, pp.Y, btnSaveSize.X * matrixScale, btnSaveSize.Y * matrixScale);
             // The same border scale as MENU is used, so both buttons match.
-            MenuBtnBack.DrawStringToRect(pauseText, Sources.SpriteBatch, Font, savedRect, Color.Gray, borderScale, new Vector2(0.5f));
+            MenuBtnBack.DrawStringToRect(saveText, Sources.SpriteBatch, Font, savedRect, Color.Gray, borderScale, new Vector2(0.5f));
 
             // text po stisku klávesy quicksave
             if (savedTextShowTime > 0)
