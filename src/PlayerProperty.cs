@@ -163,11 +163,11 @@ namespace MissionLib
 		public void SaveState(StreamWriter stream)
 			{
 			// Counters are written as int on separate lines; the order must match LoadState.
-			stream.WriteLine((int) this.Diamond);
-			stream.WriteLine((int) this.Stone);
-			stream.WriteLine((int) this.IronKey);
-			stream.WriteLine((int) this.WoodenKey);
-			stream.WriteLine((int) this.Bomb);
+			stream.WriteLine(this.Diamond);
+			stream.WriteLine(this.Stone);
+			stream.WriteLine(this.IronKey);
+			stream.WriteLine(this.WoodenKey);
+			stream.WriteLine(this.Bomb);
 			stream.WriteLine(this.Immortality);
 			stream.WriteLine(this.Bike);
 			stream.WriteLine(this.Arrows);
