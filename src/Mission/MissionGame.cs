@@ -357,36 +357,36 @@ namespace Mission
 
             MouseState mouseState = Mouse.GetState();
             
-            Vector2 pos2 = new Vector2(mouseState.X, mouseState.Y);
+            Vector2 mousePos = new Vector2(mouseState.X, mouseState.Y);
 
             if (mouseState.LeftButton == ButtonState.Pressed)
             {
-                this.touchData.MultiTouchs.Add(new MultiTouch() { Position = pos2 });
+                this.touchData.MultiTouchs.Add(new MultiTouch() { Position = mousePos });
             }
 
             // Drag events need the button to have been down on the previous frame as well, so the
             // first pressed frame never produces a drag.
             if ((mouseState.LeftButton == ButtonState.Pressed) && this.mouseLeftButtonPressed)
             {
-                if (pos2 != this.mousePosition)
+                if (mousePos != this.mousePosition)
                 {
                     this.mouseDrag = true;
                 }
-                if (pos2.X != this.mousePosition.X)
+                if (mousePos.X != this.mousePosition.X)
                 {
                     this.touchData.Touchs.Add(new OneTouch()
                     {
                         Gesture = GestType.HorizontalDrag,
-                        Position = pos2,
+                        Position = mousePos,
                         ByMouse = true,
                     });
                 }
-                if (pos2.Y != this.mousePosition.Y)
+                if (mousePos.Y != this.mousePosition.Y)
                 {
                     this.touchData.Touchs.Add(new OneTouch()
                     {
                         Gesture = GestType.VerticalDrag,
-                        Position = pos2,
+                        Position = mousePos,
                         ByMouse = true,
                     });
                 }
@@ -413,7 +413,7 @@ namespace Mission
                 this.touchData.Touchs.Add(new OneTouch()
                 {
                     Gesture = GestType.DragComplete,
-                    Position = pos2,
+                    Position = mousePos,
                     ByMouse = true,
                 });
             }
@@ -426,7 +426,7 @@ namespace Mission
                 this.touchData.Touchs.Add(new OneTouch()
                 {
                     Gesture = GestType.Tap,
-                    Position = pos2,
+                    Position = mousePos,
                     ByMouse = true,
                 });
 
@@ -436,13 +436,13 @@ namespace Mission
                     this.touchData.Touchs.Add(new OneTouch()
                     {
                         Gesture = GestType.DragComplete,
-                        Position = pos2,
+                        Position = mousePos,
                         ByMouse = true,
                     });
                 }
             }
             this.mouseLeftButtonPressed = mouseState.LeftButton == ButtonState.Pressed;
-            this.mousePosition = pos2;
+            this.mousePosition = mousePos;
 
 
             #endregion
